@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 
-using Tool2;
-using Tool3;
 using CMN;
 
 namespace RegDoc

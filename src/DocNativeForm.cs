@@ -470,8 +470,9 @@ namespace RegDoc
         {
             object r = DocTypeFieldProcessor.Processor(f.Type).ApplySuggestedValue(f,
                 old_.get(f.Name), doc_.get(f.Name), index, places.Length > 1);
+            object before = doc_.get(f.Name);
             doc_.set(f.Name, r);
-            change(f.Name, doc_.get(f.Name), old_.get(f.Name));
+            change(f.Name, doc_.get(f.Name), before);
             UpdateImage();
         }
     }

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Printing;
 
-using Tool3;
 using Common.Report.Tool3;
 
 using CMN;
@@ -81,7 +80,7 @@ namespace RegDoc
             PageForm p = pages_[curpage_-1];
 
             Image bitmap = p.IMG;
-            e.Graphics.DrawImage(bitmap, e.MarginBounds, new Rectangle(0, 0, bitmap.Width, bitmap.Height), GraphicsUnit.Pixel);
+            e.Graphics.DrawImage(bitmap, e.MarginBounds);
 
             SizeF e2 = (SizeF)e.MarginBounds.Size;
             SizeF p2 = (SizeF)bitmap.Size;

@@ -10,6 +10,7 @@ namespace RegDoc
     /// Document type loaded from the type table; types whose parent id is not a loaded type become
     /// packages, the rest are attached as children of their parent.
     /// </summary>
+    [CMN.Table("regdoc_types")]
     public class DocType: DBItem<DocType>
     {
         public int ChildrenRequired

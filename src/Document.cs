@@ -7,6 +7,7 @@ using System.Windows.Forms;
 
 namespace RegDoc
 {
+    [CMN.Table("regdocs")]
     public class Document: DBItem<Document>
     {
         /// <summary>
@@ -628,7 +629,7 @@ namespace RegDoc
             // reqcount comes from the query join and is not a table column.
             upd.Remove("reqcount");
 
-            bool completed = CheckEntry(block_new);
+            bool completed = CheckEntry(entryField == "data" ? block_new : data_);
             upd["entry_status"] = completed ? 1 : 0;
 
             IDbTransaction tran = DB.BeginTransaction(conn);
@@ -667,6 +668,7 @@ namespace RegDoc
             {
                 tran.Commit();
                 Record.copy(upd, this, null, true);             
+                Record.copy(block_new, block, null, true);
             }
             else
             {

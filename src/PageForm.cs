@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 
-using Tool4;
 
 namespace RegDoc
 {
@@ -223,9 +222,10 @@ namespace RegDoc
                 String imgpath = ImgPath(code, page, ext);
                 if (File.Exists(imgpath))
                 {
-                    // The image is copied into a new Bitmap so the file is released once the using
-                    // block ends; Image.FromFile keeps its file open.
-                    using (Image s = Image.FromFile(imgpath))
+                    // The file is read through a stream and the image copied into a new Bitmap, so
+                    // the file is released once the using block ends.
+                    using (Stream st = File.OpenRead(imgpath))
+                    using (Image s = Image.FromStream(st))
                         IMG = new Bitmap(s);
                     break;
                 }

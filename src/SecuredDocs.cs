@@ -18,6 +18,7 @@ namespace RegDoc {
     /// <summary>
     /// attached to rn visit
     /// </summary>
+    [CMN.Table("secureddocs")]
     public class SecuredDocRecord : CMN.DBItem<SecuredDocRecord> {
 
         /// <summary>
@@ -229,6 +230,7 @@ namespace RegDoc {
             if (ok) {
                 tran.Commit();
                 Record.copy(rec, this);
+                this.data_ = newBlock;
             }
             else {
                 tran.Rollback();

@@ -4,7 +4,7 @@ using System.Linq;
 using CMN;
 using TELBELIA;
 
-namespace RegDoc.RegDoc
+namespace RegDoc
 {
 	public class Export
 	{
