@@ -31,7 +31,7 @@ if ! lpstat -d 2>/dev/null | grep -q PDF; then
 fi
 
 if ! (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null; then
-  python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -d "$ROOT/tests/data/ftp" -u regdoc -P regdoc >"$RUN/ftp.log" 2>&1 &
+  /usr/bin/python3 -m pyftpdlib -i 127.0.0.1 -p 2121 -d "$ROOT/tests/data/ftp" -u regdoc -P regdoc >"$RUN/ftp.log" 2>&1 &
   sleep 1
 fi
 

@@ -595,7 +595,10 @@ namespace RegDoc {
             // suggested list may be shorter.
             object o = ovalues == null || index >= ovalues.Length || ovalues.Length != field.Subset.Length ? null : ovalues[index];
             object n = nvalues == null || index >= nvalues.Length || nvalues.Length > field.Subset.Length ? null : nvalues[index];
-            return DocTypeFieldProcessor.Processor(field.Subset[index].Type).ApplySuggestedValue(field.Subset[index], o, n, 0, false);
+            object[] record = new object[field.Subset.Length];
+            if (nvalues != null && nvalues.Length <= record.Length) nvalues.CopyTo(record, 0);
+            record[index] = DocTypeFieldProcessor.Processor(field.Subset[index].Type).ApplySuggestedValue(field.Subset[index], o, n, 0, false);
+            return CMN.Utils.PackTypeObjectList(record);
         }
         public override bool EditField(DocTypeField field, object value, int index, out object result, bool multiline, ContextInformation.Factory contextFactory) {
             result = null;
@@ -657,7 +660,10 @@ namespace RegDoc {
             int offIndex = index % field.Subset.Length;
             object o = ovalues == null || index >= ovalues.Length || ovalues.Length > MAXCELLS ? null : ovalues[index];
             object n = nvalues == null || index >= nvalues.Length || nvalues.Length > MAXCELLS ? null : nvalues[index];
-            return DocTypeFieldProcessor.Processor(field.Subset[offIndex].Type).ApplySuggestedValue(field.Subset[offIndex], o, n, 0, false);
+            object[] cells = new object[MAXCELLS];
+            if (nvalues != null && nvalues.Length <= MAXCELLS) nvalues.CopyTo(cells, 0);
+            cells[index] = DocTypeFieldProcessor.Processor(field.Subset[offIndex].Type).ApplySuggestedValue(field.Subset[offIndex], o, n, 0, false);
+            return CMN.Utils.PackTypeObjectList(cells);
         }
         public override bool EditField(DocTypeField field, object value, int index, out object result, bool multiline, ContextInformation.Factory contextFactory) {
             result = null;

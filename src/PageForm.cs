@@ -85,7 +85,7 @@ namespace RegDoc
 
                 foreach (int l in sorted_[b].Keys)
                 {
-                    if (Math.Abs(l - left) < q || q == 0)
+                    if (fd == -1 || Math.Abs(l - left) < q)
                     {
                         q = Math.Abs(l - left);
                         fd = l;
@@ -133,7 +133,7 @@ namespace RegDoc
 
                 foreach (int l in sorted_[b].Keys)
                 {
-                    if (Math.Abs(l - left) < q || q == 0)
+                    if (fd == -1 || Math.Abs(l - left) < q)
                     {
                         q = Math.Abs(l - left);
                         fd = l;

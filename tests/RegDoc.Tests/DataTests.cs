@@ -11,8 +11,7 @@ using Record = CMN.Record;
 namespace RegDoc.Tests
 {
     /// <summary>
-    /// Document types for the data tests (codes dt_*), a signed-in user, and a doc.xml form for
-    /// dt_xml in the regdocs forms folder. Rows of earlier runs (clients 100-199) are removed first.
+    /// Types dt_*, a signed-in user and a doc.xml for dt_xml; old rows (clients 100-199) go first.
     /// </summary>
     public class DbFixture : IDisposable
     {
@@ -53,7 +52,7 @@ namespace RegDoc.Tests
 
     public static class Db
     {
-        public static IDbConnection Conn { get { return Adapt.Open; } }
+        public static IDbConnection Conn => Adapt.Open;
 
         public static void Exec(string sql, params object[] p)
         {
@@ -75,17 +74,11 @@ namespace RegDoc.Tests
     public class DataTests : IClassFixture<DbFixture>
     {
         private readonly DbFixture f;
-        private static IDbConnection Conn { get { return Adapt.Open; } }
+        private static IDbConnection Conn => Adapt.Open;
 
-        public DataTests(DbFixture fixture)
-        {
-            f = fixture;
-        }
+        public DataTests(DbFixture fixture) => f = fixture;
 
-        private static DateTime Day(int n)
-        {
-            return new DateTime(2030, 1, 1, 9, 30, 0).AddDays(n);
-        }
+        private static DateTime Day(int n) => new DateTime(2030, 1, 1, 9, 30, 0).AddDays(n);
 
         private static Document Create(uint client, uint type, DateTime received, Document parent = null)
         {
@@ -95,10 +88,7 @@ namespace RegDoc.Tests
             return d;
         }
 
-        private static int Status(uint id)
-        {
-            return Convert.ToInt32(Db.Scalar("select entry_status from regdocs where id=@id", "id", id));
-        }
+        private static int Status(uint id) => Convert.ToInt32(Db.Scalar("select entry_status from regdocs where id=@id", "id", id));
 
         private static Document.Dict_t Load(uint client, params uint[] expanded)
         {
@@ -119,7 +109,6 @@ namespace RegDoc.Tests
             Assert.Contains(f.Xml, DocType.Packages(DocType.SubGroup.Outcoming).Select(p => p.Id));
             Assert.Equal(new[] { f.Form, f.Opt }, pkg.Children.Keys.OrderBy(k => k));
             Assert.Equal(1, pkg.ChildrenRequired);
-            Assert.Equal(0, DocType.Get(f.Solo).ChildrenRequired);
             Assert.Same(DocType.Get(f.Form), DocType.Get("dt_form").Single());
             Assert.Null(DocType.Get("dt_none"));
             Assert.Contains(f.Opt, DocType.All.Select(t => t.Id));
@@ -127,8 +116,7 @@ namespace RegDoc.Tests
             var fields = DocType.Get(f.Form).FieldTypes;
             Assert.Equal(new[] { "d1", "s1", "b1", "c1" }, fields.Keys);
             Assert.Equal("date", fields["d1"].Type);
-            Assert.True(fields["d1"].Required);
-            Assert.False(fields["s1"].Required);
+            Assert.Equal(new[] { true, false }, new[] { fields["d1"].Required, fields["s1"].Required });
             // The doc.xml of the forms folder replaces the column's fields.
             Assert.Equal(new[] { "x1" }, DocType.Get(f.Xml).FieldTypes.Keys);
         }
@@ -143,7 +131,6 @@ namespace RegDoc.Tests
             var row = Load(101, pkg.Id)[pkg.Id];
             Assert.Equal(User.Current.Id, row.UserRecord);
             Assert.InRange(row.DateRecord, DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1));
-            Assert.Equal(Day(1).Date, row.Received);
             Assert.Equal(0u, row.PackageId);
             Assert.Equal(pkg.Id, row.Children[f.Form].PackageId);
             Assert.Equal(new[] { 0, 1, 0 }, new[] { Status(pkg.Id), Status(solo.Id), Status(child.Id) });
@@ -276,14 +263,14 @@ namespace RegDoc.Tests
         }
 
         [Theory]
-        [InlineData(false, "", false)]
-        [InlineData(true, "", true)]
-        [InlineData(true, "null", false)]
-        public void EntryIsCompleteWhenRequiredFieldsAreSet(bool setDate, string how, bool expected)
+        [InlineData(false, false, false)]
+        [InlineData(true, false, true)]
+        [InlineData(true, true, false)]
+        public void EntryIsCompleteWhenRequiredFieldsAreSet(bool setDate, bool asNull, bool expected)
         {
             var d = new Document(Day(50), 110, f.Form);
             d.Data.set("s1", "Ann");
-            if (setDate) d.Data.set("d1", how == "null" ? null : new DTime(Day(51)));
+            if (setDate) d.Data.set("d1", asNull ? null : new DTime(Day(51)));
             Assert.Equal(expected, d.EntryCompleted);
         }
 

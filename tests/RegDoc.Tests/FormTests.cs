@@ -179,18 +179,18 @@ namespace RegDoc.Tests
         public void ReadingOrderAndNeighbours()
         {
             Fresh("fm_order");
-            // Bottoms snap to 35s: rows a,b (140, 174), c (175), d,e (210), f (320).
-            Page("fm_order", 1, "<pos name='e'>150,180,30,30</pos><pos name='c'>60,150,50,25</pos>"
+            // Bottoms snap to 35s: rows a,b (140, 174), c (175), d,g,e (210), f (320).
+            Page("fm_order", 1, "<pos name='e'>150,180,30,30</pos><pos name='c'>60,150,50,25</pos><pos name='g'>60,200,20,10</pos>"
                 + "<pos name='b'>100,110,50,64</pos><pos name='a'>10,100,50,40</pos>"
                 + "<pos name='d'>10,200,30,10</pos><pos name='f'>0,300,20,20</pos>");
             var page = PageForm.Load("fm_order").Single();
-            Assert.Equal("a,b,c,d,e,f", J(page.Sorted));
+            Assert.Equal("a,b,c,d,g,e,f", J(page.Sorted));
             Assert.Equal(2, page.Index("c"));
             Assert.Equal(-1, page.Index("zz"));
-            // Nearest left edge in the next row; none past the ends, nor at left 0.
-            var names = new[] { "a", "b", "c", "d", "e", "f", "zz" };
-            Assert.Equal(",,b,c,c,,", J(names.Select(page.FindUp)));
-            Assert.Equal("c,c,d,f,f,,", J(names.Select(page.FindDown)));
+            // Nearest left edge in the next row, the same edge first; none past the ends, nor at left 0.
+            var names = new[] { "a", "b", "c", "d", "e", "f", "g", "zz" };
+            Assert.Equal(",,b,c,c,,c,", J(names.Select(page.FindUp)));
+            Assert.Equal("c,c,g,f,f,,f,", J(names.Select(page.FindDown)));
         }
 
         [Theory]

@@ -44,5 +44,25 @@ namespace Utils.Dialog
             CancelButton = CancelButton_;
             ClientSize = new Size(bodySize.Width, bodySize.Height + buttons.Height);
         }
+
+        /// <summary>
+        /// Shown without an owner, the dialog still centres over the window that was active.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            Form parent = Owner;
+            // Without an owner: the active window, else the newest other window shown.
+            if (parent == null) parent = Form.ActiveForm != this ? Form.ActiveForm : null;
+            for (int i = Application.OpenForms.Count - 1; parent == null && i >= 0; i--)
+            {
+                if (Application.OpenForms[i] != this && Application.OpenForms[i].Visible) parent = Application.OpenForms[i];
+            }
+            if (parent != null && StartPosition == FormStartPosition.CenterParent)
+            {
+                StartPosition = FormStartPosition.Manual;
+                Location = new Point(parent.Left + (parent.Width - Width) / 2, parent.Top + (parent.Height - Height) / 2);
+            }
+        }
     }
 }

@@ -91,7 +91,11 @@ namespace Common.Report.Tool3
                 var pages = report_.Pages;
                 if (page_ < pages.Count)
                 {
-                    RectangleF bounds = e.MarginBounds;
+                    // The margins are taken from the page as it is drawn: a preview may keep the
+                    // page upright while its margin bounds were worked out for landscape.
+                    Margins m = e.PageSettings.Margins;
+                    var bounds = new RectangleF(e.PageBounds.Left + m.Left, e.PageBounds.Top + m.Top,
+                        e.PageBounds.Width - m.Left - m.Right, e.PageBounds.Height - m.Top - m.Bottom);
                     pages[page_].Table.Draw(e.Graphics, bounds);
 
                     string number = (page_ + 1) + " / " + pages.Count;
