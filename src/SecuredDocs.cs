@@ -51,8 +51,8 @@ namespace RegDoc {
             // document.
             if (doc == null) return true;
             List_t result = new List_t();
-            // An earlier document is one with a lower id for the same client and code.
-            var sql = "select * from " + DBItem<SecuredDocRecord>.DBTable + " where clientuid=@clientuid and code=@code and id<@id limit 1 ";
+            // An earlier document is one with a lower id for the same client and code; the latest is taken.
+            var sql = "select * from " + DBItem<SecuredDocRecord>.DBTable + " where clientuid=@clientuid and code=@code and id<@id order by id desc limit 1 ";
             var cmd = CMN.DB.Command(sql, conn, null, "clientuid", doc.ClientUID, "code", doc.Code, "id", doc.Id);
             var b = LoadList(cmd, result);
             if (b) {
@@ -570,6 +570,9 @@ namespace RegDoc {
             if (fields.Count > 0 && layout.Length > 0 && mapping.Length > 0) {
                 var doc = new SecuredDoc(uid);
                 if (doc.Load(fi)) {
+                    // The host's default-fill hook for the code writes its values before the form opens.
+                    var defaults = factory == null ? null : factory.FillDefault(code);
+                    if (defaults != null) defaults.Fill(doc);
                     SecuredDoc prev = null;
                     var b = LoadPrevious(doc, out prev, fi.DirectoryName);
                     var ui = new DocNativeForm(fields, layout, mapping, doc.Data, prev == null ? null : prev.Data);

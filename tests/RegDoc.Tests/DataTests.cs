@@ -302,19 +302,24 @@ namespace RegDoc.Tests
             Assert.True(SecuredDocRecord.Create(Conn, doc, ref err), err);
             doc.Data.set("name", "Bob");
             Assert.True(SecuredDocRecord.Create(Conn, doc, ref err), err);
+            doc.Data.set("name", "Cid");
+            Assert.True(SecuredDocRecord.Create(Conn, doc, ref err), err);
 
             var found = new SecuredDocRecord.List_t();
             Assert.True(SecuredDocRecord.Find(Conn, DateTime.Today, "dt_sv", "dt_c1", found));
-            Assert.Equal(2, found.Count);
-            var first = found.OrderBy(r => r.Id).First();
+            Assert.Equal(3, found.Count);
+            var ids = found.Select(r => r.Id).OrderBy(i => i).ToArray();
+            var first = found.First(r => r.Id == ids[0]);
             Assert.Equal(new object[] { "Ann", 40, 2, DateTime.Today },
                 new object[] { first.Data.get("name"), first.Data.get("age"), first.Version, first.Received.Date });
 
             var second = new SecuredDocRecord();
-            second.set("id", found.Max(r => r.Id));
+            second.set("id", ids[1]);
             Assert.True(second.Load(Conn));
             Assert.Equal("Bob", second.Data.getString("name"));
             SecuredDocRecord prev;
+            Assert.True(SecuredDocRecord.LoadPrevious(Conn, found.First(r => r.Id == ids[2]), out prev));
+            Assert.Equal(ids[1], prev.Id);
             Assert.True(SecuredDocRecord.LoadPrevious(Conn, second, out prev));
             Assert.Equal(first.Id, prev.Id);
             Assert.True(SecuredDocRecord.LoadPrevious(Conn, first, out prev));

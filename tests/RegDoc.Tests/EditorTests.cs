@@ -265,8 +265,10 @@ namespace RegDoc.Tests
         public void ContextPanelShowsTheFactoryLinesCollapsibleOrIsHidden(bool withFactory)
         {
             var factory = withFactory ? new Factory() : null;
+            ContextInformation.Factory.Defaults[Code] = new MaleByDefault();
             EditFile(ui =>
             {
+                Assert.Equal(withFactory ? (object)1 : null, Value(ui, "male"));
                 var w = Get<Context.ContextInformationWidget>(ui, "context_");
                 var columns = Get<TableLayoutPanel>(ui, "tableLayoutPanel1").GetColumnWidths();
                 Assert.Equal(withFactory, Get<ToolStripButton>(ui, "btnContext").Visible);
@@ -281,6 +283,12 @@ namespace RegDoc.Tests
                 else Assert.Equal(0, columns[1]);
                 ui.Close();
             }, factory);
+            ContextInformation.Factory.Defaults.Remove(Code);
+        }
+
+        class MaleByDefault : DefaultInformation
+        {
+            public override void Fill(SecuredDoc doc) { doc.Data.set("male", 1); }
         }
 
         static PreviewPageInfo[] Render(PrintDocument doc)
