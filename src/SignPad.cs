@@ -45,7 +45,7 @@ namespace RegDoc
         }
 
         /// <summary>
-        /// The strokes as text; "" when nothing is drawn. Setting it replaces the strokes.
+        /// The strokes as text; "" when nothing is drawn.
         /// </summary>
         public string Signature
         {
@@ -64,15 +64,6 @@ namespace RegDoc
                     }
                 }
                 return sb.ToString();
-            }
-            set
-            {
-                strokes_.Clear();
-                Size size;
-                List<List<Point>> strokes;
-                if (Parse(value, out size, out strokes)) strokes_.AddRange(strokes);
-                Invalidate();
-                OnChanged();
             }
         }
 

@@ -12,7 +12,6 @@ namespace CMN
     {
         public const string ConnectionName = "local";
 
-        private static readonly object lock_ = new object();
         private static MySqlConnection conn_ = null;
 
         /// <summary>
@@ -23,27 +22,24 @@ namespace CMN
         {
             get
             {
-                lock (lock_)
+                if (conn_ == null)
                 {
-                    if (conn_ == null)
+                    var setting = ConfigurationManager.ConnectionStrings[ConnectionName];
+                    if (setting == null)
                     {
-                        var setting = ConfigurationManager.ConnectionStrings[ConnectionName];
-                        if (setting == null || string.IsNullOrEmpty(setting.ConnectionString))
-                        {
-                            throw new InvalidOperationException("The configuration has no connection string '" + ConnectionName + "'.");
-                        }
-                        conn_ = new MySqlConnection(setting.ConnectionString);
+                        throw new InvalidOperationException("The configuration has no connection string '" + ConnectionName + "'.");
                     }
-                    if (conn_.State == ConnectionState.Broken)
-                    {
-                        conn_.Close();
-                    }
-                    if (conn_.State == ConnectionState.Closed)
-                    {
-                        conn_.Open();
-                    }
-                    return conn_;
+                    conn_ = new MySqlConnection(setting.ConnectionString);
                 }
+                if (conn_.State == ConnectionState.Broken)
+                {
+                    conn_.Close();
+                }
+                if (conn_.State == ConnectionState.Closed)
+                {
+                    conn_.Open();
+                }
+                return conn_;
             }
         }
     }

@@ -31,16 +31,9 @@ namespace CMN
         public static IDbCommand Command(string sql, IDbConnection conn, IDbTransaction tran = null, params object[] nameValuePairs)
         {
             var cmd = QueryCommand(sql, conn, tran);
-            if (nameValuePairs != null)
+            for (int i = 0; nameValuePairs != null && i < nameValuePairs.Length; i += 2)
             {
-                if (nameValuePairs.Length % 2 != 0)
-                {
-                    throw new ArgumentException("Parameters must come in name and value pairs.", "nameValuePairs");
-                }
-                for (int i = 0; i < nameValuePairs.Length; i += 2)
-                {
-                    AddParameter(cmd, Convert.ToString(nameValuePairs[i], CultureInfo.InvariantCulture), nameValuePairs[i + 1]);
-                }
+                AddParameter(cmd, (string)nameValuePairs[i], nameValuePairs[i + 1]);
             }
             return cmd;
         }
@@ -69,10 +62,6 @@ namespace CMN
         public static IDbCommand UpdateCommand(IDbConnection conn, IDbTransaction tran, string table, Record record, string keyField)
         {
             var columns = record.Keys.Where(k => k != keyField).ToList();
-            if (columns.Count == 0)
-            {
-                throw new ArgumentException("Nothing to update in " + table + ".");
-            }
             var sql = new StringBuilder("update " + Name(table) + " set ");
             sql.Append(string.Join(",", columns.Select(c => Name(c) + "=@" + c)));
             sql.Append(" where " + Name(keyField) + "=@" + keyField);
@@ -96,7 +85,6 @@ namespace CMN
 
         public static IDbTransaction BeginTransaction(IDbConnection conn)
         {
-            if (conn.State != ConnectionState.Open) conn.Open();
             return conn.BeginTransaction();
         }
 
@@ -147,24 +135,17 @@ namespace CMN
             /// </summary>
             public static string Value(object value)
             {
-                if (value == null || value is DBNull) return "NULL";
-                if (value is string) return Quote((string)value);
-                if (value is char) return Quote(value.ToString());
-                if (value is DTime) return Quote(((DTime)value).Value.ToString(DateFormat, CultureInfo.InvariantCulture));
+                if (value == null) return "NULL";
+                if (value is DTime) value = ((DTime)value).Value;
                 if (value is DateTime) return Quote(((DateTime)value).ToString(DateFormat, CultureInfo.InvariantCulture));
                 if (value is bool) return (bool)value ? "1" : "0";
-                if (value is Enum) return Convert.ToInt64(value, CultureInfo.InvariantCulture).ToString(CultureInfo.InvariantCulture);
-                if (value is byte[]) return "X'" + BitConverter.ToString((byte[])value).Replace("-", "") + "'";
-                if (value is float) return ((float)value).ToString("R", CultureInfo.InvariantCulture);
-                if (value is double) return ((double)value).ToString("R", CultureInfo.InvariantCulture);
-                var code = Type.GetTypeCode(value.GetType());
-                if (code >= TypeCode.SByte && code <= TypeCode.Decimal) return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
-                return Quote(value.ToString());
+                if (value is string) return Quote((string)value);
+                return ((IFormattable)value).ToString(null, CultureInfo.InvariantCulture);
             }
 
             private static string Quote(string s)
             {
-                return "'" + s.Replace("\\", "\\\\").Replace("'", "''").Replace("\0", "\\0") + "'";
+                return "'" + s.Replace("\\", "\\\\").Replace("'", "''") + "'";
             }
         }
     }

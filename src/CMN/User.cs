@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace CMN
 {
     /// <summary>
@@ -18,28 +16,18 @@ namespace CMN
             Name = name;
         }
 
-        private static readonly Dictionary<uint, User> cache_ = new Dictionary<uint, User>();
-
         /// <summary>
         /// The user with that id from the local database, null when there is none.
         /// </summary>
         public static User GetUser(uint id)
         {
-            lock (cache_)
+            var rows = new DBRecord.Item.List_t();
+            if (!DBRecord.Item.LoadList(DB.Command("select id,name from users where id=@id", Adapt.Open, null, "id", id), rows)
+                || rows.Count == 0)
             {
-                User user;
-                if (cache_.TryGetValue(id, out user)) return user;
-
-                var rows = new DBRecord.Item.List_t();
-                if (!DBRecord.Item.LoadList(DB.Command("select id,name from users where id=@id", Adapt.Open, null, "id", id), rows)
-                    || rows.Count == 0)
-                {
-                    return null;
-                }
-                user = new User(rows[0].getUInt("id"), rows[0].getString("name"));
-                cache_[id] = user;
-                return user;
+                return null;
             }
+            return new User(rows[0].getUInt("id"), rows[0].getString("name"));
         }
     }
 }

@@ -43,11 +43,8 @@ namespace CMN
             if (data == null) return null;
             using (var r = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
             {
-                int count = r.ReadInt32();
-                if (count < 0 || count > data.Length) throw new InvalidDataException("Bad packed list length " + count + ".");
-                var values = new object[count];
-                for (int i = 0; i < count; i++) values[i] = Read(r);
-                if (r.BaseStream.Position != data.Length) throw new InvalidDataException("Bytes left after the packed list.");
+                var values = new object[r.ReadInt32()];
+                for (int i = 0; i < values.Length; i++) values[i] = Read(r);
                 return values;
             }
         }
@@ -92,7 +89,7 @@ namespace CMN
 
         private static void Write(BinaryWriter w, object v)
         {
-            if (v == null || v is DBNull) { w.Write((byte)Tag.Null); }
+            if (v == null) { w.Write((byte)Tag.Null); }
             else if (v is string) { w.Write((byte)Tag.String); w.Write((string)v); }
             else if (v is sbyte) { w.Write((byte)Tag.SByte); w.Write((sbyte)v); }
             else if (v is byte) { w.Write((byte)Tag.Byte); w.Write((byte)v); }
@@ -139,12 +136,7 @@ namespace CMN
                 case Tag.Decimal: return r.ReadDecimal();
                 case Tag.DateTime: return DateTime.FromBinary(r.ReadInt64());
                 case Tag.DTime: return new DTime(DateTime.FromBinary(r.ReadInt64()));
-                case Tag.Bytes:
-                    int n = r.ReadInt32();
-                    if (n < 0) throw new InvalidDataException("Bad byte array length " + n + ".");
-                    var b = r.ReadBytes(n);
-                    if (b.Length != n) throw new EndOfStreamException();
-                    return b;
+                case Tag.Bytes: return r.ReadBytes(r.ReadInt32());
                 default:
                     throw new InvalidDataException("Unknown type tag " + (byte)tag + ".");
             }

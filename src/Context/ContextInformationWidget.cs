@@ -57,25 +57,20 @@ namespace Context
         }
 
         /// <summary>
-        /// Shows these lines and their children, depth first; lines given twice show once.
+        /// Shows these lines and their children, depth first.
         /// </summary>
         public void Reset(ContextInformation.Line[] lines)
         {
             lines_.Clear();
-            HashSet<ContextInformation.Line> seen = new HashSet<ContextInformation.Line>();
-            if (lines != null)
-            {
-                foreach (ContextInformation.Line l in lines) Add(l, seen);
-            }
+            foreach (ContextInformation.Line l in lines) Add(l);
             AutoScrollPosition = new Point(0, 0);
             Relayout();
         }
 
-        private void Add(ContextInformation.Line l, HashSet<ContextInformation.Line> seen)
+        private void Add(ContextInformation.Line l)
         {
-            if (l == null || !seen.Add(l)) return;
             lines_.Add(l);
-            foreach (ContextInformation.Line c in l.Items) Add(c, seen);
+            foreach (ContextInformation.Line c in l.Items) Add(c);
         }
 
         /// <summary>
@@ -144,14 +139,12 @@ namespace Context
 
         /// <summary>
         /// Collapses a line with children that is expanded, and expands it when collapsed.
-        /// Returns false for a line without children.
         /// </summary>
-        public bool Toggle(ContextInformation.Line line)
+        private void Toggle(ContextInformation.Line line)
         {
-            if (line == null || line.Items.Length == 0) return false;
+            if (line.Items.Length == 0) return;
             line.Collapsed = !line.Collapsed;
             Relayout();
-            return true;
         }
 
         protected override void OnMouseDown(MouseEventArgs e)

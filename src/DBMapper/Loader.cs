@@ -88,15 +88,6 @@ namespace DBMapper.Service
                 }
                 return Enum.ToObject(target, System.Convert.ChangeType(value, Enum.GetUnderlyingType(target)));
             }
-            if (target == typeof(bool) && value is string)
-            {
-                string s = ((string)value).Trim();
-                return s == "1" || string.Equals(s, "true", StringComparison.OrdinalIgnoreCase);
-            }
-            if (target == typeof(Guid))
-            {
-                return value is byte[] ? new Guid((byte[])value) : Guid.Parse(value.ToString());
-            }
             return System.Convert.ChangeType(value, target, System.Globalization.CultureInfo.InvariantCulture);
         }
     }

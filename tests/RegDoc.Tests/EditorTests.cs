@@ -406,7 +406,7 @@ namespace RegDoc.Tests
                 When<AskDate>(d => { d.Date = new DTime(new DateTime(2031, 2, 3)); d.DialogResult = DialogResult.OK; });
                 When<AskText>(d => { d.Value = "typed"; d.DialogResult = DialogResult.OK; });
                 // Item 0 was checked, so it stays checked.
-                When<AskCheckList>(d => { d.SetChecked(0, false); d.SetChecked(2, true); d.DialogResult = DialogResult.OK; });
+                When<AskCheckList>(d => { var list = Get<CheckedListBox>(d, "list_"); list.SetItemChecked(0, false); list.SetItemChecked(2, true); d.DialogResult = DialogResult.OK; });
                 ok = doc.EditEntry(field);
             });
             Assert.True(ok);
@@ -458,7 +458,7 @@ namespace RegDoc.Tests
                 Assert.True(P("string").EditField(f, "a,b", 3, out line, true));
                 When<AskLongText>(d => { d.Value = "l1\nl2"; d.DialogResult = DialogResult.OK; });
                 Assert.True(P("string").EditField(F("string", "multi='yes'"), "a", 0, out multi, false));
-                When<AskText>(d => { Assert.Equal(new[] { "h1", "h2" }, d.Hints); d.DialogResult = DialogResult.Cancel; });
+                When<AskText>(d => { Assert.Equal(new[] { "h1", "h2" }, Get<ComboBox>(d, "box_").Items.Cast<string>()); d.DialogResult = DialogResult.Cancel; });
                 Assert.False(P("text").EditField(F("text"), "v", 0, out hinted, false, new Factory()));
             });
             Assert.Equal(new object[] { "a,b,,x", "l1\nl2", null }, new[] { line, multi, hinted });

@@ -16,8 +16,8 @@ namespace Utils.Dialog
 
         public AskCheckList(CMN.KeyItem[] items, int[] locked) : base("Check items", new Size(300, 240))
         {
-            items_ = items ?? new CMN.KeyItem[0];
-            if (locked != null) locked_.UnionWith(locked);
+            items_ = items;
+            locked_.UnionWith(locked);
             list_.CheckOnClick = true;
             list_.Dock = DockStyle.Fill;
             foreach (CMN.KeyItem item in items_)
@@ -38,17 +38,6 @@ namespace Utils.Dialog
         {
             if (locked_.Contains(KeyOf(items_[e.Index])) && e.NewValue != CheckState.Checked)
                 e.NewValue = CheckState.Checked;
-        }
-
-        /// <summary>
-        /// Checks or unchecks the item with this key; a locked item stays checked.
-        /// </summary>
-        public void SetChecked(int key, bool value)
-        {
-            for (int i = 0; i < items_.Length; i++)
-            {
-                if (KeyOf(items_[i]) == key) list_.SetItemChecked(i, value);
-            }
         }
 
         /// <summary>

@@ -30,7 +30,6 @@ namespace Utils.Dialog
         public string Signature
         {
             get { return pad_.Signature; }
-            set { pad_.Signature = value; }
         }
     }
 }

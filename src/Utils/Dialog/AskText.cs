@@ -38,18 +38,5 @@ namespace Utils.Dialog
             }
             box_.Text = text;
         }
-
-        /// <summary>
-        /// The hints on offer.
-        /// </summary>
-        public string[] Hints
-        {
-            get
-            {
-                string[] all = new string[box_.Items.Count];
-                box_.Items.CopyTo(all, 0);
-                return all;
-            }
-        }
     }
 }

@@ -57,7 +57,7 @@ namespace Common.Report.Tool3
         }
 
         /// <summary>
-        /// Prints the pages of a report, one table a page, numbered at the foot.
+        /// Prints the pages of a report, one table a page.
         /// </summary>
         public class PrintJob : PrintDocument
         {
@@ -97,13 +97,6 @@ namespace Common.Report.Tool3
                     var bounds = new RectangleF(e.PageBounds.Left + m.Left, e.PageBounds.Top + m.Top,
                         e.PageBounds.Width - m.Left - m.Right, e.PageBounds.Height - m.Top - m.Bottom);
                     pages[page_].Table.Draw(e.Graphics, bounds);
-
-                    string number = (page_ + 1) + " / " + pages.Count;
-                    using (var font = new Font(Style.DefaultFamily, Style.DefaultSize))
-                    {
-                        SizeF size = e.Graphics.MeasureString(number, font);
-                        e.Graphics.DrawString(number, font, Brushes.Black, bounds.Right - size.Width, bounds.Bottom + 4);
-                    }
                 }
                 page_++;
                 e.HasMorePages = page_ < pages.Count;

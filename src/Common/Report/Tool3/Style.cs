@@ -3,26 +3,24 @@ using System.Drawing;
 namespace Common.Report.Tool3
 {
     /// <summary>
-    /// How a table cell is drawn: its font and colour. Bold and Resize give changed copies, so a
-    /// shared style is never altered.
+    /// How a table cell is drawn: its font. Bold and Resize give changed copies, so a shared style
+    /// is never altered.
     /// </summary>
     public class Style
     {
-        public const string DefaultFamily = "Arial";
-        public const float DefaultSize = 9f;
+        private const string DefaultFamily = "Arial";
+        private const float DefaultSize = 9f;
 
         public Font Font { get; private set; }
-        public Color Color { get; private set; }
 
         public Style()
-            : this(new Font(DefaultFamily, DefaultSize), Color.Black)
+            : this(new Font(DefaultFamily, DefaultSize))
         {
         }
 
-        public Style(Font font, Color color)
+        private Style(Font font)
         {
             Font = font;
-            Color = color;
         }
 
         /// <summary>
@@ -32,7 +30,7 @@ namespace Common.Report.Tool3
         {
             get
             {
-                return new Style(new Font(Font, Font.Style | FontStyle.Bold), Color);
+                return new Style(new Font(Font, Font.Style | FontStyle.Bold));
             }
         }
 
@@ -41,12 +39,7 @@ namespace Common.Report.Tool3
         /// </summary>
         public Style Resize(int n)
         {
-            float size = Font.SizeInPoints + n;
-            if (size < 1)
-            {
-                size = 1;
-            }
-            return new Style(new Font(Font.FontFamily, size, Font.Style, GraphicsUnit.Point), Color);
+            return new Style(new Font(Font.FontFamily, Font.SizeInPoints + n, Font.Style, GraphicsUnit.Point));
         }
     }
 }

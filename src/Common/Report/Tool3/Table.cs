@@ -22,9 +22,9 @@ namespace Common.Report.Tool3
 
             public Cell(string text, Style style, int span)
             {
-                Text = text ?? "";
+                Text = text;
                 Style = style;
-                Span = span < 1 ? 1 : span;
+                Span = span;
             }
         }
 
@@ -75,36 +75,16 @@ namespace Common.Report.Tool3
             }
         }
 
-        public Style DefaultStyle
-        {
-            get
-            {
-                return default_;
-            }
-        }
-
-        /// <summary>
-        /// The number of columns: the widest row, counting spans.
-        /// </summary>
-        public int ColumnCount
-        {
-            get
-            {
-                int count = rows_.Count == 0 ? 0 : rows_.Max(r => r.Cells.Sum(c => c.Span));
-                return Math.Max(count, columns_.Count);
-            }
-        }
-
         /// <summary>
         /// Adds a row. Each cell is a text, optionally followed by its Style and then by an int
         /// column span: Append("Title", bold, 5) or Append("A", bold, "B", bold) or Append(a, b).
         /// A null text gives an empty cell.
         /// </summary>
-        public Row Append(params object[] cells)
+        public void Append(params object[] cells)
         {
             var row = new Row();
             int i = 0;
-            while (cells != null && i < cells.Length)
+            while (i < cells.Length)
             {
                 object text = cells[i++];
                 Style style = null;
@@ -120,16 +100,6 @@ namespace Common.Report.Tool3
                 row.Cells.Add(new Cell(text == null ? "" : text.ToString(), style, span));
             }
             rows_.Add(row);
-            return row;
-        }
-
-        public Column GetColumn(int index)
-        {
-            while (columns_.Count <= index)
-            {
-                columns_.Add(new Column());
-            }
-            return columns_[index];
         }
 
         /// <summary>
@@ -139,19 +109,20 @@ namespace Common.Report.Tool3
         {
             foreach (int c in columns)
             {
-                if (c >= 0)
+                while (columns_.Count <= c)
                 {
-                    GetColumn(c).Policy = policy;
+                    columns_.Add(new Column());
                 }
+                columns_[c].Policy = policy;
             }
         }
 
         /// <summary>
         /// Widths of the columns for a table drawn width wide.
         /// </summary>
-        public float[] ColumnWidths(Graphics g, float width)
+        private float[] ColumnWidths(Graphics g, float width)
         {
-            int count = ColumnCount;
+            int count = Math.Max(rows_.Count == 0 ? 0 : rows_.Max(r => r.Cells.Sum(c => c.Span)), columns_.Count);
             var widths = new float[count];
             var isFixed = new bool[count];
             for (int c = 0; c < count; c++)
@@ -219,10 +190,7 @@ namespace Common.Report.Tool3
                         }
                         var style = cell.Style ?? default_;
                         var box = new RectangleF(x + Padding, y, Math.Max(0, w - 2 * Padding), height);
-                        using (var brush = new SolidBrush(style.Color))
-                        {
-                            g.DrawString(cell.Text, style.Font, brush, box, format);
-                        }
+                        g.DrawString(cell.Text, style.Font, Brushes.Black, box, format);
                         x += w;
                         c += cell.Span;
                     }

@@ -98,9 +98,8 @@ namespace TELBELIA.Persistence.Facade.Cloud
         }
 
         /// <summary>
-        /// Entries of a remote folder: name and whether it is a folder. Reads both the Unix
-        /// listing ("drwxr-xr-x 2 user group 4096 Jan 01 12:00 name") and the DOS one
-        /// ("01-01-20 12:00PM &lt;DIR&gt; name").
+        /// Entries of a remote folder: name and whether it is a folder, from the Unix listing
+        /// ("drwxr-xr-x 2 user group 4096 Jan 01 12:00 name").
         /// </summary>
         private List<KeyValuePair<string, bool>> List(string remote)
         {
@@ -113,22 +112,8 @@ namespace TELBELIA.Persistence.Facade.Cloud
             foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] parts = line.Split(new char[] { ' ' }, 9, StringSplitOptions.RemoveEmptyEntries);
-                string name;
-                bool folder;
-                if (parts.Length == 9 && !char.IsDigit(line[0]))
-                {
-                    name = parts[8];
-                    folder = line[0] == 'd';
-                }
-                else
-                {
-                    parts = line.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
-                    if (parts.Length < 4) continue;
-                    name = parts[3];
-                    folder = parts[2] == "<DIR>";
-                }
-                if (name == "." || name == "..") continue;
-                result.Add(new KeyValuePair<string, bool>(name, folder));
+                if (parts.Length < 9 || parts[8] == "." || parts[8] == "..") continue;
+                result.Add(new KeyValuePair<string, bool>(parts[8], line[0] == 'd'));
             }
             return result;
         }
