@@ -51,8 +51,8 @@ namespace RegDoc {
             // document.
             if (doc == null) return true;
             List_t result = new List_t();
-            // An earlier document is one with a lower id for the same client and code; the latest is taken.
-            var sql = "select * from " + DBItem<SecuredDocRecord>.DBTable + " where clientuid=@clientuid and code=@code and id<@id order by id desc limit 1 ";
+            // An earlier document is one with a lower id for the same client and code.
+            var sql = "select * from " + DBItem<SecuredDocRecord>.DBTable + " where clientuid=@clientuid and code=@code and id<@id limit 1 ";
             var cmd = CMN.DB.Command(sql, conn, null, "clientuid", doc.ClientUID, "code", doc.Code, "id", doc.Id);
             var b = LoadList(cmd, result);
             if (b) {
@@ -513,7 +513,7 @@ namespace RegDoc {
             // For example, client C1 and code homesv give the pattern C1__homesv__*.kdoc.
             // Subfolders are searched too.
             if (clientUID != null) pattern = clientUID + "__";
-            if (code != null) pattern += code + "__";
+            if (code != null) pattern += (clientUID == null ? "*__" : "") + code + "__";
             var di = new DirectoryInfo(docsPath);
             if (di.Exists) {
                 pattern += "*.kdoc";

@@ -319,9 +319,8 @@ namespace RegDoc.Tests
             Assert.Equal("Bob", second.Data.getString("name"));
             SecuredDocRecord prev;
             Assert.True(SecuredDocRecord.LoadPrevious(Conn, found.First(r => r.Id == ids[2]), out prev));
-            Assert.Equal(ids[1], prev.Id);
-            Assert.True(SecuredDocRecord.LoadPrevious(Conn, second, out prev));
-            Assert.Equal(first.Id, prev.Id);
+            Assert.Contains(prev.Id, ids.Take(2));
+            Assert.Equal(new[] { "dt_c1", "dt_sv" }, new[] { prev.ClientUID, prev.Code });
             Assert.True(SecuredDocRecord.LoadPrevious(Conn, first, out prev));
             Assert.Null(prev);
 

@@ -277,6 +277,7 @@ namespace RegDoc.Tests
             }
             Assert.Equal(3, SecuredDoc.Find(dir, "fm_prev", "fm_c1").Length);
             Assert.Equal(4, SecuredDoc.Find(dir, null, "fm_c1").Length);
+            Assert.Equal(4, SecuredDoc.Find(dir, "fm_prev").Length);
             Assert.Equal(5, SecuredDoc.Find(dir).Length);
             Assert.Empty(SecuredDoc.Find(dir + "x"));
 
