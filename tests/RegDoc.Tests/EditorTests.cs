@@ -72,13 +72,13 @@ namespace RegDoc.Tests
             if ((ex = ex ?? failure_) != null) ExceptionDispatchInfo.Capture(ex).Throw();
         }
 
-        // Runs act on the first shown form of type T, from a timer of this thread's message loop.
-        static void When<T>(Action<T> act) where T : Form
+        // Runs act on the first shown form of type T (that passes which), from a timer of this thread's message loop.
+        static void When<T>(Action<T> act, Func<T, bool> which = null) where T : Form
         {
             var t = new System.Windows.Forms.Timer { Interval = 50 };
             t.Tick += delegate
             {
-                var f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible);
+                var f = Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible && (which == null || which(x)));
                 if (f == null) return;
                 t.Stop();
                 try { act(f); }
@@ -323,28 +323,76 @@ namespace RegDoc.Tests
             Assert.True(dark > 10);
         }
 
+        internal static int Pdfs()
+        {
+            var dir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+            return Directory.Exists(dir) ? Directory.GetFiles(dir).Length : 0;
+        }
+
+        // Waits for more than before PDFs and gives the text read off the newest one's first page; null when none lands.
+        internal static string NewPdf(int before)
+        {
+            for (int i = 0; i < 60; i++, Thread.Sleep(500))
+            {
+                if (Pdfs() <= before) continue;
+                var file = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles().OrderBy(f => f.LastWriteTime).Last();
+                var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sh",
+                    "-c \"pdftoppm -r 200 -gray -singlefile '" + file.FullName + "' | tesseract - -\"")
+                    { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                var text = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode == 0) return text;
+            }
+            return null;
+        }
+
+        // Presses the preview's Print button, the first of its tool bar.
+        internal static void PrintButton(PrintPreviewDialog d)
+        {
+            var bar = d.Controls.OfType<ToolBar>().Single();
+            Call(bar, "OnButtonClick", new ToolBarButtonClickEventArgs(bar.Buttons[0]));
+        }
+
+        // The preview shows a page: white paper over much of the control.
+        static void AssertPageShown(PrintPreviewDialog d)
+        {
+            var c = d.PrintPreviewControl;
+            using (var bmp = new Bitmap(c.Width, c.Height))
+            {
+                c.DrawToBitmap(bmp, new Rectangle(Point.Empty, c.Size));
+                int white = 0;
+                for (int x = 0; x < bmp.Width; x += 4)
+                    for (int y = 0; y < bmp.Height; y += 4)
+                        if (bmp.GetPixel(x, y).GetBrightness() > 0.95) white++;
+                Assert.True(white > bmp.Width * bmp.Height / 16 / 5, "no page in the preview");
+            }
+        }
+
         [Fact]
-        public void PreviewAndViewOpenThePrintPreviewAndPrintLandsAsPdf()
+        public void PrintAndPreviewsShowThePagesAndThePreviewPrintsAsPdf()
         {
             DocPrint shown = null;
+            int before = Pdfs();
+            Action<CoolPrintPreview.CoolPrintPreviewDialog> look = d => { shown = (DocPrint)d.Document; AssertPageShown(d); d.Close(); };
             var fi = EditFile(ui =>
             {
-                When<CoolPrintPreview.CoolPrintPreviewDialog>(d => { shown = (DocPrint)d.Document; d.Close(); });
-                Click(ui, "toolStripButton5_Click");
-                Assert.Equal(2, Render(shown).Length);
+                When<Form>(f => f.AcceptButton.PerformClick(), f => f.Text == "Print");
+                Click(ui, "toolStripButton2_Click");
+                Assert.Contains("New", NewPdf(before));
+                // Previews after a print show the page each time and print nothing.
+                for (int i = 0; i < 2; i++)
+                {
+                    When(look);
+                    Click(ui, "toolStripButton5_Click");
+                }
                 ui.Close();
             });
-            shown = null;
-            Sta(() => { When<CoolPrintPreview.CoolPrintPreviewDialog>(d => { shown = (DocPrint)d.Document; d.Close(); }); SecuredDoc.View(fi); });
-            Assert.Equal(2, Render(shown).Length);
+            Thread.Sleep(3000);
+            Assert.Equal(before + 1, Pdfs());
 
-            var pdf = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
-            Func<int> count = () => Directory.Exists(pdf) ? Directory.GetFiles(pdf).Length : 0;
-            int before = count();
-            shown.PrintController = new StandardPrintController();
-            shown.Print();
-            for (int i = 0; i < 60 && count() == before; i++) Thread.Sleep(500);
-            Assert.True(count() > before, "no PDF in " + pdf);
+            Sta(() => { When<CoolPrintPreview.CoolPrintPreviewDialog>(d => { PrintButton(d); look(d); }); SecuredDoc.View(fi); });
+            Assert.Contains("New", NewPdf(before + 1));
+            Assert.Equal(2, Render(shown).Length);
         }
 
         [Fact]

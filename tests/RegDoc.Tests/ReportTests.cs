@@ -111,8 +111,9 @@ namespace RegDoc.Tests
         }
 
         // Offers the checker in MenuReport, clicks its item (the menu blocks while open, so
-        // through its tracker) and returns the report the preview shows, closing it.
-        private static Report.Document ClickReport(Searcher.Checker checker, LocalClientService service)
+        // through its tracker) and returns the report the preview shows, closing it, after
+        // pressing its Print button when print is set.
+        private static Report.Document ClickReport(Searcher.Checker checker, LocalClientService service, bool print = false)
         {
             var bf = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
             Report.Document shown = null;
@@ -122,6 +123,7 @@ namespace RegDoc.Tests
                 timer.Tick += (s, e) => Application.OpenForms.OfType<PrintPreviewDialog>().ToList().ForEach(dlg =>
                 {
                     shown = (dlg.Document as Report.Document.PrintJob)?.Report;
+                    if (print) EditorTests.PrintButton(dlg);
                     dlg.Close();
                 });
                 timer.Start();
@@ -146,6 +148,17 @@ namespace RegDoc.Tests
             return shown;
         }
 
+        // The height of the page's table drawn at 100 dpi, in hundredths of an inch.
+        private static float Height(Report.Page page)
+        {
+            using (var bmp = new System.Drawing.Bitmap(10, 10))
+            {
+                bmp.SetResolution(100, 100);
+                using (var g = System.Drawing.Graphics.FromImage(bmp))
+                    return page.Table.Draw(g, new System.Drawing.RectangleF(0, 0, 969, 627));
+            }
+        }
+
         private static string[][] Rows(Report.Page page) => page.Table.Rows.Select(r => r.Cells.Select(c => c.Text).ToArray()).ToArray();
 
         [Fact]
@@ -159,12 +172,15 @@ namespace RegDoc.Tests
                 LocalDoc(day, form, LocalDoc(day, pkg));
 
             Searcher.UseRemoteIncomingPackages = false;
-            var report = ClickReport(new TestChecker(), new LocalClientService(Adapt.Open));
+            int pdfs = EditorTests.Pdfs();
+            var report = ClickReport(new TestChecker(), new LocalClientService(Adapt.Open), true);
 
             var rows = Rows(Assert.Single(report.Pages));
             Assert.Equal(DTime.ToMMddyyyy(DTime.Today, "/") + ": RP late forms", rows[0].Single());
             Assert.Equal(new[] { "Client", "Document", "Package", "Received", "Result" }, rows[1]);
             Assert.Equal(new[] { "client 301", "RP's Form", "RP Package", "01/10/2024", "late 301" }, rows.Skip(2).Single());
+            // Printed from the preview, the rows keep their text.
+            Assert.Contains("late 301", EditorTests.NewPdf(pdfs));
         }
 
         [Fact]
@@ -241,6 +257,8 @@ namespace RegDoc.Tests
                 Assert.Equal(5, page.Table.Rows[0].Cells.Single().Span);
                 Assert.Equal(third, rows[1][2]);
                 Assert.InRange(rows.Length - 2, 1, 30);
+                // Title, header and rows fit a landscape A4 page inside one-inch margins.
+                Assert.InRange(Height(page), 1, 627);
                 Assert.All(rows.Skip(2), r => Assert.Equal(third == "Source" ? "src" : "pkg", r[2]));
                 data.AddRange(rows.Skip(2).Select(r => r[0]));
             }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Linq;
 
 namespace Common.Report.Tool3
@@ -59,9 +60,10 @@ namespace Common.Report.Tool3
         }
 
         /// <summary>
-        /// Space around the text of a cell, in hundredths of an inch.
+        /// Space around the text of a cell, in hundredths of an inch: small enough that a title, a
+        /// header and 30 rows fit a landscape page.
         /// </summary>
-        public const float Padding = 4f;
+        public const float Padding = 2f;
 
         private readonly List<Row> rows_ = new List<Row>();
         private readonly List<Column> columns_ = new List<Column>();
@@ -160,8 +162,31 @@ namespace Common.Report.Tool3
         }
 
         /// <summary>
+        /// Draws the text as a filled outline path: a printer's graphics draws a string in other
+        /// units than its lines and clip, while a path follows the page units as lines do. The path
+        /// is laid out ten times larger and drawn at a tenth, so the outline its fill adds stays thin.
+        /// </summary>
+        private static void DrawText(Graphics g, string text, Font font, RectangleF box, StringFormat format)
+        {
+            const float k = 10f;
+            FontFamily family = font.FontFamily;
+            using (var path = new GraphicsPath())
+            {
+                path.AddString(text, family, (int)font.Style, k * font.GetHeight(g) * family.GetEmHeight(font.Style) / family.GetLineSpacing(font.Style),
+                    new RectangleF(box.X * k, box.Y * k, box.Width * k, box.Height * k), format);
+                GraphicsState st = g.Save();
+                // A printer's graphics may report an empty visible clip; clipping there would hide the text.
+                if (!g.IsVisibleClipEmpty) g.IntersectClip(box);
+                g.ScaleTransform(1 / k, 1 / k);
+                g.SmoothingMode = SmoothingMode.AntiAlias;
+                g.FillPath(Brushes.Black, path);
+                g.Restore(st);
+            }
+        }
+
+        /// <summary>
         /// Draws the table from the top left of bounds, a row under the other; text that does
-        /// not fit its cell is cut with an ellipsis. Returns the height drawn.
+        /// not fit its cell is cut. Returns the height drawn.
         /// </summary>
         public float Draw(Graphics g, RectangleF bounds)
         {
@@ -190,7 +215,7 @@ namespace Common.Report.Tool3
                         }
                         var style = cell.Style ?? default_;
                         var box = new RectangleF(x + Padding, y, Math.Max(0, w - 2 * Padding), height);
-                        g.DrawString(cell.Text, style.Font, Brushes.Black, box, format);
+                        DrawText(g, cell.Text, style.Font, box, format);
                         x += w;
                         c += cell.Span;
                     }
