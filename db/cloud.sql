@@ -67,11 +67,11 @@ CREATE TABLE commonclient (
 DELIMITER //
 
 -- Forms of code formCode in the incoming packages of the clients (a comma-joined id list)
--- whose date field dateField plus days lies before today.
-CREATE PROCEDURE ExpiredIncomingDocumentFields(IN clientIds TEXT, IN formCode VARCHAR(64), IN dateField VARCHAR(64), IN days INT)
+-- whose date field dateField plus days lies before today (expired) or not (due).
+CREATE PROCEDURE IncomingDocumentFields(IN clientIds TEXT, IN formCode VARCHAR(64), IN dateField VARCHAR(64), IN days INT, IN expired BOOL)
 BEGIN
     SELECT f.clientid AS ClientId, f.receivedate AS ReceiveDate, fd.title AS FormTitle, pd.title AS PackageTitle,
-        CONCAT('Expired ', DATE_FORMAT(DATE_ADD(v.datevalue, INTERVAL days DAY), '%m/%d/%Y')) AS Description
+        CONCAT(IF(expired, 'Expired ', 'Due '), DATE_FORMAT(DATE_ADD(v.datevalue, INTERVAL days DAY), '%m/%d/%Y')) AS Description
     FROM dataform f
     INNER JOIN dataformdefinition fd ON fd.dataformdefinitionid = f.dataformdefinitionid
     INNER JOIN dataform p ON p.dataformid = f.parentdataformid
@@ -80,25 +80,14 @@ BEGIN
     INNER JOIN dataformfielddefinition vd ON vd.dataformfielddefinitionid = v.dataformfielddefinitionid
     WHERE pd.groupcode = 'Incoming Package' AND fd.code = formCode AND vd.code = dateField
         AND f.isactive = 1 AND p.isactive = 1 AND FIND_IN_SET(f.clientid, clientIds) > 0
-        AND v.datevalue IS NOT NULL AND DATE_ADD(v.datevalue, INTERVAL days DAY) < CURDATE()
+        AND v.datevalue IS NOT NULL AND (DATE_ADD(v.datevalue, INTERVAL days DAY) < CURDATE()) = expired
     ORDER BY f.receivedate, f.dataformid;
 END //
 
--- The same forms whose date field plus days is today or later.
+CREATE PROCEDURE ExpiredIncomingDocumentFields(IN clientIds TEXT, IN formCode VARCHAR(64), IN dateField VARCHAR(64), IN days INT)
+    CALL IncomingDocumentFields(clientIds, formCode, dateField, days, TRUE) //
+
 CREATE PROCEDURE DueIncomingDocumentFields(IN clientIds TEXT, IN formCode VARCHAR(64), IN dateField VARCHAR(64), IN days INT)
-BEGIN
-    SELECT f.clientid AS ClientId, f.receivedate AS ReceiveDate, fd.title AS FormTitle, pd.title AS PackageTitle,
-        CONCAT('Due ', DATE_FORMAT(DATE_ADD(v.datevalue, INTERVAL days DAY), '%m/%d/%Y')) AS Description
-    FROM dataform f
-    INNER JOIN dataformdefinition fd ON fd.dataformdefinitionid = f.dataformdefinitionid
-    INNER JOIN dataform p ON p.dataformid = f.parentdataformid
-    INNER JOIN dataformdefinition pd ON pd.dataformdefinitionid = p.dataformdefinitionid
-    INNER JOIN dataformfield v ON v.dataformid = f.dataformid
-    INNER JOIN dataformfielddefinition vd ON vd.dataformfielddefinitionid = v.dataformfielddefinitionid
-    WHERE pd.groupcode = 'Incoming Package' AND fd.code = formCode AND vd.code = dateField
-        AND f.isactive = 1 AND p.isactive = 1 AND FIND_IN_SET(f.clientid, clientIds) > 0
-        AND v.datevalue IS NOT NULL AND DATE_ADD(v.datevalue, INTERVAL days DAY) >= CURDATE()
-    ORDER BY f.receivedate, f.dataformid;
-END //
+    CALL IncomingDocumentFields(clientIds, formCode, dateField, days, FALSE) //
 
 DELIMITER ;

@@ -67,17 +67,6 @@ namespace RegDoc
             }
         }
 
-        /// <summary>
-        /// Adds a stroke through the given points, as a mouse drag would.
-        /// </summary>
-        public void AddStroke(Point[] points)
-        {
-            if (points == null || points.Length == 0) return;
-            strokes_.Add(new List<Point>(points));
-            Invalidate();
-            OnChanged();
-        }
-
         private void OnChanged()
         {
             if (Changed != null) Changed(this, EventArgs.Empty);

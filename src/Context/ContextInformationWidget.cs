@@ -73,14 +73,6 @@ namespace Context
             foreach (ContextInformation.Line c in l.Items) Add(c);
         }
 
-        /// <summary>
-        /// The lines shown now, top to bottom.
-        /// </summary>
-        public ContextInformation.Line[] VisibleLines
-        {
-            get { return rows_.ConvertAll(r => r.Line).ToArray(); }
-        }
-
         private ContextInformation.Style StyleOf(int level)
         {
             ContextInformation.Style st;

@@ -243,7 +243,10 @@ namespace RegDoc.Tests
                 When<AskSignature>(d =>
                 {
                     var pad = d.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).OfType<SignPad>().Single();
-                    pad.AddStroke(new[] { new Point(10, 60), new Point(60, 10), new Point(110, 60) });
+                    Call(pad, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 60, 0));
+                    foreach (var p in new[] { new Point(60, 10), new Point(110, 60) })
+                        Call(pad, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, p.X, p.Y, 0));
+                    Call(pad, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 110, 60, 0));
                     d.DialogResult = DialogResult.OK;
                 });
                 var sig = new Rectangle(100, 100, 300, 100);
@@ -275,15 +278,22 @@ namespace RegDoc.Tests
                 if (withFactory)
                 {
                     Assert.Same(factory.Styles, w.Styles);
-                    Assert.Equal(new[] { "Client", "DOB", "Visits" }, w.VisibleLines.Select(l => l.Title));
+                    Assert.Equal(new[] { "Client", "DOB", "Visits" }, Shown(w));
                     Assert.True(columns[1] >= w.PreferredSize.Width && w.PreferredSize.Width > 150);
                     Call(w, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 20, 3, 0));
-                    Assert.Equal(new[] { "Client", "Visits" }, w.VisibleLines.Select(l => l.Title));
+                    Assert.Equal(new[] { "Client", "Visits" }, Shown(w));
                 }
                 else Assert.Equal(0, columns[1]);
                 ui.Close();
             }, factory);
             ContextInformation.Factory.Defaults.Remove(Code);
+        }
+
+        // The titles of the lines the widget shows now, top to bottom.
+        static string[] Shown(Context.ContextInformationWidget w)
+        {
+            return Get<System.Collections.IList>(w, "rows_").Cast<object>()
+                .Select(r => ((ContextInformation.Line)r.GetType().GetField("Line").GetValue(r)).Title).ToArray();
         }
 
         class MaleByDefault : DefaultInformation
@@ -323,11 +333,8 @@ namespace RegDoc.Tests
             Assert.True(dark > 10);
         }
 
-        internal static int Pdfs()
-        {
-            var dir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
-            return Directory.Exists(dir) ? Directory.GetFiles(dir).Length : 0;
-        }
+        static readonly string PdfDir = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+        internal static int Pdfs() { return Directory.Exists(PdfDir) ? Directory.GetFiles(PdfDir).Length : 0; }
 
         // Waits for more than before PDFs and gives the text read off the newest one's first page; null when none lands.
         internal static string NewPdf(int before)
@@ -335,7 +342,7 @@ namespace RegDoc.Tests
             for (int i = 0; i < 60; i++, Thread.Sleep(500))
             {
                 if (Pdfs() <= before) continue;
-                var file = new DirectoryInfo(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF")).GetFiles().OrderBy(f => f.LastWriteTime).Last();
+                var file = new DirectoryInfo(PdfDir).GetFiles().OrderBy(f => f.LastWriteTime).Last();
                 var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sh",
                     "-c \"pdftoppm -r 200 -gray -singlefile '" + file.FullName + "' | tesseract - -\"")
                     { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
