@@ -5,6 +5,7 @@
 
 DROP PROCEDURE IF EXISTS ExpiredIncomingDocumentFields;
 DROP PROCEDURE IF EXISTS DueIncomingDocumentFields;
+DROP PROCEDURE IF EXISTS IncomingDocumentFields;
 DROP TABLE IF EXISTS dataformfield;
 DROP TABLE IF EXISTS dataform;
 DROP TABLE IF EXISTS dataformfielddefinition;
