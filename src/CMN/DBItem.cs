@@ -156,24 +156,15 @@ namespace CMN
         }
 
         /// <summary>
-        /// Deletes the row in a transaction of its own; an error is shown to the user.
+        /// Deletes the row; an error is shown to the user. Document overrides it to delete its
+        /// children and update its package in one transaction.
         /// </summary>
         public virtual bool DBDeleteMessage(IDbConnection conn)
         {
-            if (Id == 0) return true;
-            var tran = DB.BeginTransaction(conn);
             var err = "";
-            var res = DBDelete(conn, tran, ref err);
-            if (res)
-            {
-                tran.Commit();
-            }
-            else
-            {
-                tran.Rollback();
-                MessageBox.Show(err);
-            }
-            return res;
+            if (Id == 0 || DBDelete(conn, null, ref err)) return true;
+            MessageBox.Show(err);
+            return false;
         }
     }
 }
