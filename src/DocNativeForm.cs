@@ -76,6 +76,8 @@ namespace RegDoc
         c.Name = name;
         c.NewValue = newValue;
         c.OldValue = oldValue;
+        // A new edit drops the undone entries after the cursor, so redo cannot replay them.
+        if (currentChange_ >= 0) changes_.RemoveRange(currentChange_, changes_.Count - currentChange_);
         changes_.Add(c);
         // The cursor moves past the newest entry, so redo is never available right after an edit.
         currentChange_ = changes_.Count;
@@ -259,6 +261,8 @@ namespace RegDoc
         // PageWidth gives a height of 900*2400/1800 = 1200.
         int maxw = (int)(tab.SelectedTab.ClientSize.Width * 0.9);
         int maxh = (int)(tab.SelectedTab.ClientSize.Height * 0.9);
+        // A minimized form leaves no room, and a bitmap needs a positive size.
+        if (maxw <= 0 || maxh <= 0) { blocking = false; return; }
         switch (sizeMode)
         {
             case Sizes.PageWidth:
@@ -280,7 +284,9 @@ namespace RegDoc
         }
         // The drawing bitmap is made to match the displayed size, so StretchImage does not rescale
         // it. The next resize reads its aspect ratio from this bitmap.
+        Image previous = pic.Image;
         pic.Image = new Bitmap(pic.Width, pic.Height);
+        previous.Dispose();
         UpdateImage();
         blocking = false;
     }
@@ -383,6 +389,7 @@ namespace RegDoc
             }
         }
 
+        gr.Dispose();
         // The bitmap was changed in place, so the picture box is made to repaint at once.
         pic.Invalidate();
         pic.Update();
@@ -546,9 +553,11 @@ namespace RegDoc
             print_ = new DocPrint();
         }
         print_.Init(fields_, pages_, maps_, doc_);
-        CoolPrintPreviewDialog dlg = new CoolPrintPreviewDialog(this);
-        dlg.Document = print_;
-        dlg.ShowDialog();
+        using (CoolPrintPreviewDialog dlg = new CoolPrintPreviewDialog(this))
+        {
+            dlg.Document = print_;
+            dlg.ShowDialog();
+        }
     }
 
     private void button1_Click(object sender, EventArgs e)

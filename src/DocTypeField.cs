@@ -59,18 +59,20 @@ namespace RegDoc
 				p += " more='" + string.Join(",", More.Keys.ToArray()) + "' ";
 				// Each key listed in the more attribute is written as its own attribute, which
 				// Parse reads back by that name.
-				foreach(var m in More.Keys) p += " " + m + "='" + More[m] + "' ";
+				foreach(var m in More.Keys) p += " " + m + "='" + System.Security.SecurityElement.Escape(More[m]) + "' ";
 			}
 
 			// name title type_ title+subset
 			string tpl = "<field name='{0}' type='{1}' required='{2}'  {4}>{3}</field>";
 
-			string node = title_;
-			if(type_ == "record" || type_ == "table")
+			// Names, titles and extra values are escaped, so quotes, ampersands and angle brackets
+			// read back.
+			string node = System.Security.SecurityElement.Escape(title_);
+			if(type_ == "record" || (type_ == "table" && Len > 0))
 			{
-				p += " title='" + title_ + "'";
-				// Record and table fields hold nested fields instead of text, so the title moves
-				// into an attribute.
+				p += " title='" + node + "'";
+				// Record fields, and tables with a length, hold nested fields instead of text, as
+				// Parse reads them, so the title moves into an attribute.
 				node = "<fields>\n";
 				foreach(var f in subset_.Values)
 				{
@@ -80,7 +82,7 @@ namespace RegDoc
 			}
 
 
-			return string.Format(tpl, name_, type_, required_ ? "yes" : "no", node, p);
+			return string.Format(tpl, System.Security.SecurityElement.Escape(name_), type_, required_ ? "yes" : "no", node, p);
 		}}
 
 		public DocTypeField[] Subset { get {
@@ -189,7 +191,8 @@ namespace RegDoc
 								break;
 							}
 
-							if(reader.Name == "field")
+							// A nested field's closing tag is no new field.
+							if(reader.Name == "field" && reader.NodeType == XmlNodeType.Element)
 							{
 								DocTypeField f = new DocTypeField();
 								if(f.Parse(reader))

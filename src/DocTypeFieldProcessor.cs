@@ -108,7 +108,7 @@ namespace RegDoc {
         public override string SuggestFieldMessage(DocTypeField field, object value, int index, bool multiline) {
             Dictionary<string, string> all = Items(field);
             string str = value as string;
-            return all.ContainsKey(str) ? all[str] : "";
+            return str != null && all.ContainsKey(str) ? all[str] : "";
         }
         public override object ApplySuggestedValue(DocTypeField field, object old, object value, int index, bool multiline) {
             return old;

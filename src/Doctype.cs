@@ -75,7 +75,6 @@ namespace RegDoc
         {
             string s = fields;
             if (s == "") return true;
-            s = String.Format(s);
             
             // The reader takes the text as an XML fragment, so several top-level field elements
             // are accepted.
@@ -158,11 +157,12 @@ namespace RegDoc
             if (d.Required) requiredCount_++;
         }
         /// <summary>
-        /// Loads lazily on first use; the caches are never refreshed here once filled.
+        /// Loads lazily on first use, and again while a failed load left the caches empty; they
+        /// are never refreshed here once filled.
         /// </summary>
         private static void init()
         {
-            if (all_ == null)
+            if (all_ == null || all_.Count == 0)
             {
                 Load(CMN.Adapt.Open);
             }            

@@ -342,9 +342,8 @@ namespace RegDoc
                     }
                     else if (items.ContainsKey(d.PackageId))
                     {
-                        // Children are keyed by type id, so two children of one type in a package
-                        // make Add throw.
-                        items[d.PackageId].Children.Add(d.TypeId, d);
+                        // Children are keyed by their own id, so a package may hold two of one type.
+                        items[d.PackageId].Children.Add(d.Id, d);
                         d.parent_ = items[d.PackageId];
                     }
                 }
@@ -644,9 +643,9 @@ namespace RegDoc
                 if (res && PackageId > 0 && DocumentType.Required && parent_ != null)
                 {
                     // The parent becomes complete only when this child brings the parent's count
-                    // to the required total, going by RequiredCount as it was loaded. Re-saving a
-                    // child that is already complete could count it twice.
-                    if(completed && parent_.RequiredCount + 1 == parent_.DocumentType.ChildrenRequired)
+                    // to the required total, going by RequiredCount as it was loaded. A child that
+                    // is already complete is counted there already.
+                    if(completed && parent_.RequiredCount + (getBool("entry_status") ? 0 : 1) == parent_.DocumentType.ChildrenRequired)
                     {
                         res = SetEntryStatus(conn, tran, true, parent_.Id, ref err);
                     }

@@ -293,7 +293,8 @@ namespace RegDoc
         public string PosXML(string name, Rectangle rc)
         {
             string result = "<pos ";
-            result += " name = '" + name + @"'>";
+            // The name is escaped, so an apostrophe, ampersand or angle bracket reads back as it is.
+            result += " name = '" + System.Security.SecurityElement.Escape(name) + @"'>";
             // Written as Left,Top,Width,Height, the same order Load reads back as
             // X,Y,Width,Height.
             result += string.Format("{0},{1},{2},{3}", rc.Left, rc.Top, rc.Width, rc.Height);

@@ -340,6 +340,7 @@ namespace RegDoc
 					var localClients = clients.Where(x => x.RemoteId.HasValue).ToList();
 					var list = Checker.Load(Checker.GetCloudConnection(), localClients.Select(x => x.RemoteId.Value).ToList(), check.Code, check.DateField, check.Days, check.DayType);
 
+					var shown = new List<ExpiredFormField>();
 					foreach (var l in list)
 					{
 						var client = localClients.FirstOrDefault(c => c.RemoteId == l.ClientId);
@@ -349,18 +350,18 @@ namespace RegDoc
 						// 03/01 with 30 days checks 03/31.
 						bool isActive = check.Service.IsActiveOnDate(activities, client.ClientId, l.ReceiveDate.AddDays(check.Days));
 
-						// Inactive or unmatched rows are skipped here but stay in the list, so
-						// they still print with blank name and source.
+						// Inactive or unmatched rows are skipped here and left out of the report.
 						if (!isActive)
 							continue;
 
 						l.ClientName = client?.FullName;
 						l.SourceName = client != null && !string.IsNullOrEmpty(client.Medicaid) && commonClients.ContainsKey(client.Medicaid) ? commonClients[client.Medicaid].ProviderName : "";
 						l.CaseManagerName = Checker.ClientCaseManager == null ? "" : Checker.ClientCaseManager((uint)client.ClientId);
+						shown.Add(l);
 					}
 
 					// MAKEREPORT
-					var report = new ExpiredFieldReport(list, check.Title);
+					var report = new ExpiredFieldReport(shown, check.Title);
 					report.Preview();
 				}
 			}

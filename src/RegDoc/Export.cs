@@ -54,10 +54,10 @@ namespace RegDoc
 
 			foreach (var document in documents.Values)
 			{
-				// The package key is the database, the remote client id and the received day, for
-				// example "db-42-yyyy-MM-dd". Rerunning the script replaces the package with the
-				// same key.
-				string uniqueId = $"{database}-{remoteId}-{document.Received.ToString("yyyy-MM-dd")}";
+				// The package key is the database, the remote client id, the received day and the
+				// package's own id, for example "db-42-yyyy-MM-dd-7". Rerunning the script replaces
+				// the package with the same key, and another package of that day keeps its own.
+				string uniqueId = $"{database}-{remoteId}-{document.Received.ToString("yyyy-MM-dd")}-{document.Id}";
 				var createUser = Escape(CMN.User.GetUser(document.UserRecord)?.Name);
 				var createDate = document.DateRecord;
 

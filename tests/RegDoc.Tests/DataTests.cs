@@ -15,7 +15,7 @@ namespace RegDoc.Tests
     /// </summary>
     public class DbFixture : IDisposable
     {
-        public const string Fields = "<field name='d1' type='date' required='yes'>Date</field>" +
+        public const string Fields = "<field name='d1' type='date' required='yes'>{Date}</field>" +
             "<field name='s1' type='string' required='no'>Name</field>" +
             "<field name='b1' type='bool' required='no'>Done</field>" +
             "<field name='c1' type='checklist' required='no'>List</field>";
@@ -100,6 +100,8 @@ namespace RegDoc.Tests
         [Fact]
         public void DocTypesLoadAsPackagesWithChildren()
         {
+            // A failed load leaves the types empty, and the next lookup loads them again.
+            Assert.False(DocType.Load(new MySqlConnector.MySqlConnection()));
             var pkg = DocType.Get(f.Pkg);
             var incoming = DocType.Packages(DocType.SubGroup.Incoming).Select(p => p.Id).ToList();
             Assert.Contains(f.Pkg, incoming);
@@ -132,7 +134,7 @@ namespace RegDoc.Tests
             Assert.Equal(User.Current.Id, row.UserRecord);
             Assert.InRange(row.DateRecord, DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(1));
             Assert.Equal(0u, row.PackageId);
-            Assert.Equal(pkg.Id, row.Children[f.Form].PackageId);
+            Assert.Equal(pkg.Id, row.Children[child.Id].PackageId);
             Assert.Equal(new[] { 0, 1, 0 }, new[] { Status(pkg.Id), Status(solo.Id), Status(child.Id) });
             Assert.Equal("dt_user", User.GetUser(row.UserRecord).Name);
             Assert.Null(User.GetUser(999999));
@@ -154,8 +156,8 @@ namespace RegDoc.Tests
 
             Assert.True(child.DBUpdateField(Conn, "d1", new DTime(Day(2))));
             var open = Load(102, pkg.Id);
-            Assert.Equal(new[] { f.Form, f.Opt }, open[pkg.Id].Children.Keys.OrderBy(k => k));
-            Assert.Equal(opt.Id, open[pkg.Id].Children[f.Opt].Id);
+            Assert.Equal(new[] { child.Id, opt.Id }, open[pkg.Id].Children.Keys.OrderBy(k => k));
+            Assert.Equal(f.Opt, open[pkg.Id].Children[opt.Id].TypeId);
             Assert.Equal(1, open[pkg.Id].RequiredCount);
             Assert.True(open[pkg.Id].FullPackage);
         }
@@ -207,7 +209,7 @@ namespace RegDoc.Tests
             // A link leaves the required fields, and so the statuses, as they are.
             Assert.Equal(new[] { 1, 1 }, new[] { Status(child.Id), Status(pkg.Id) });
 
-            var loaded = Load(105, pkg.Id)[pkg.Id].Children[f.Form];
+            var loaded = Load(105, pkg.Id)[pkg.Id].Children[child.Id];
             Assert.Equal(Day(31), loaded.Data.getDate("d1").Value);
             Assert.Equal("Ann", loaded.Data.getString("s1"));
             Assert.Equal("X_X", loaded.Data.getString("c1"));
@@ -216,7 +218,27 @@ namespace RegDoc.Tests
 
             Assert.True(loaded.DBUpdateField(Conn, "d1", null));
             Assert.Equal(new[] { 0, 0 }, new[] { Status(child.Id), Status(pkg.Id) });
-            Assert.Equal("Ann", Load(105, pkg.Id)[pkg.Id].Children[f.Form].Data.getString("s1"));
+            Assert.Equal("Ann", Load(105, pkg.Id)[pkg.Id].Children[child.Id].Data.getString("s1"));
+        }
+
+        [Fact]
+        public void TwoChildrenOfOneTypeLoadAndResavingTheCompleteOneKeepsThePackageOpen()
+        {
+            const string type = "insert into regdoc_types(code,required,title,parent,subgroup) values(@c,1,'T',@p,1)";
+            uint pkgType = Db.Insert(type, "c", "dt_pkg2", "p", null);
+            uint a = Db.Insert(type, "c", "dt_a", "p", pkgType);
+            Db.Insert(type, "c", "dt_b", "p", pkgType);
+            Assert.True(DocType.Load(Conn));
+            var pkg = Create(111, pkgType, Day(60));
+            var done = Create(111, a, Day(60), pkg);
+            Assert.True(done.DBUpdateField(Conn, "x", 1));
+            var open = Create(111, a, Day(60), pkg);
+
+            var children = Load(111, pkg.Id)[pkg.Id].Children;
+            Assert.Equal(new[] { done.Id, open.Id }, children.Keys.OrderBy(k => k));
+            // Of the two required types only dt_a has a complete form.
+            Assert.True(children[done.Id].DBUpdateField(Conn, "x", 2));
+            Assert.Equal(0, Status(pkg.Id));
         }
 
         [Fact]
@@ -224,13 +246,13 @@ namespace RegDoc.Tests
         {
             var pkg = Create(106, f.Pkg, Day(35));
             var child = Create(106, f.Form, Day(35), pkg);
-            Create(106, f.Opt, Day(35), pkg);
+            var opt = Create(106, f.Opt, Day(35), pkg);
             Assert.True(child.DBUpdateField(Conn, "d1", new DTime(Day(35))));
             Assert.Equal(1, Status(pkg.Id));
 
-            Assert.True(Load(106, pkg.Id)[pkg.Id].Children[f.Form].DBDeleteMessage(Conn));
+            Assert.True(Load(106, pkg.Id)[pkg.Id].Children[child.Id].DBDeleteMessage(Conn));
             Assert.Equal(0, Status(pkg.Id));
-            Assert.Equal(new[] { f.Opt }, Load(106, pkg.Id)[pkg.Id].Children.Keys);
+            Assert.Equal(new[] { opt.Id }, Load(106, pkg.Id)[pkg.Id].Children.Keys);
 
             Assert.True(Load(106)[pkg.Id].DBDeleteMessage(Conn));
             Assert.Equal(0L, Convert.ToInt64(Db.Scalar("select count(*) from regdocs where client=106")));
@@ -284,7 +306,7 @@ namespace RegDoc.Tests
             d.Data.set("c1", "X_X");
             Assert.Equal("01/31/2030", d.FieldAsText("d1"));
             Assert.Equal("", d.FieldAsText("nope"));
-            Assert.Equal("*,Date: 01/31/2030\n,Name: Ann\n,Done: X\n,List: X_X", d.EntryAsText);
+            Assert.Equal("*,{Date}: 01/31/2030\n,Name: Ann\n,Done: X\n,List: X_X", d.EntryAsText);
 
             var pkg = new Document(Day(50), 110, f.Pkg);
             Assert.False(pkg.FullPackage);

@@ -178,6 +178,11 @@ namespace RegDoc.Tests
                 Assert.True(page.VerticalScroll.Value > 0);
                 Key(ui, Keys.Prior);
                 Assert.Equal(0, page.VerticalScroll.Value);
+                // Shrunk to no room for a page, as when minimized, then back: the page is sized again.
+                Tab(ui).Dock = DockStyle.None;
+                Tab(ui).Size = new Size(10, 10);
+                Click(ui, "toolStripButton4_Click");
+                Tab(ui).Dock = DockStyle.Fill;
                 Click(ui, "toolStripButton4_Click");
                 Assert.Equal((int)(page.ClientSize.Height * 0.9), Pic(ui).Height);
                 Click(ui, "toolStripButton1_Click_2");
@@ -227,6 +232,10 @@ namespace RegDoc.Tests
                 Assert.True(Count(ui, Phone1, Red) > 20);
                 ui.Undo();
                 Assert.Null(Value(ui, "phone"));
+                Assert.False(ui.CanUndo);
+                // An edit after an undo drops the undone change.
+                Mouse(ui, "pic_MouseDoubleClick", Male);
+                ui.Undo();
                 Assert.False(ui.CanUndo);
                 ui.Close();
             });
@@ -544,6 +553,7 @@ namespace RegDoc.Tests
         [InlineData("checklist", "10", "01", 0, "Checked", "11")]
         [InlineData("checklist", "10", "01", 1, "", "00")]
         [InlineData("combo", "b", "a", 0, "B", "b")]
+        [InlineData("combo", null, "a", 0, "", null)]
         [InlineData("boolean", 1, null, 0, "Checked", 1)]
         public void SuggestionsOfferAndApplyThePreviousValue(string type, object old, object now, int index, string message, object applied)
         {

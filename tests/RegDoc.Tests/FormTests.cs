@@ -13,12 +13,12 @@ namespace RegDoc.Tests
 {
     public class FormTests
     {
-        const string AllTypes = "<fields><field name='s' type='string' required='yes'>Name</field>"
+        const string AllTypes = "<fields><field name='s' type='string' required='yes'>O&apos;Neil &amp; &lt;Co&gt;</field>"
             + "<field name='d' type='date'>Date</field><field name='b' type='bool'>Ok</field>"
             + "<field name='cl' type='checklist'>A, B</field>"
-            + "<field name='co' type='combo' more='items' items='M:Male;F:Female'>Sex</field>"
+            + "<field name='co' type='combo' more='items' items='M:Male;F:Female &amp; &apos;x&apos;'>Sex</field>"
             + "<field name='m' type='string' multi='yes' splitter=';' length='3'>Phones</field>"
-            + "<field name='r' type='record' title='Rec'><fields><field name='r1' type='string'>R1</field>"
+            + "<field name='r' type='record' title='Rec &lt;1&gt;'><fields><field name='r&apos;1' type='string'>R1</field>"
             + "<field name='r2' type='date'>R2</field></fields></field>"
             + "<field name='t' type='table' length='2' title='Tab'><fields>"
             + "<field name='c1' type='string'>C1</field></fields></field></fields>";
@@ -96,14 +96,22 @@ namespace RegDoc.Tests
             Assert.Equal("s,d,b,cl,co,m,r,t", J(f.Keys));
             Assert.Equal("string,date,bool,checklist,combo", J(f.Values.Take(5).Select(x => x.Type)));
             Assert.True(f["s"].Required && !f["d"].Required);
-            Assert.Equal("M:Male;F:Female", f["co"].More["items"]);
+            Assert.Equal("O'Neil & <Co>", f["s"].Title);
+            Assert.Equal("M:Male;F:Female & 'x'", f["co"].More["items"]);
             Assert.True(f["m"].Multi);
             Assert.Equal(3, f["m"].Len);
             Assert.Equal(2, f["m"].Split("1;2").Length);
-            Assert.Equal("Rec", f["r"].Title);
-            Assert.Equal("r1:R1,r2:R2", J(f["r"].Subset.Select(x => x.Name + ":" + x.Title)));
+            Assert.Equal("Rec <1>", f["r"].Title);
+            Assert.Equal("r'1:R1,r2:R2", J(f["r"].Subset.Select(x => x.Name + ":" + x.Title)));
             Assert.Equal(2, f["t"].Len);
             Assert.Equal("c1", f["t"].Subset.Single().Name);
+
+            // A table of no length keeps its title, and its cells don't become fields.
+            f["t"].Len = 0;
+            var g = new DocTypeField.Dict_t();
+            Assert.True(DocTypeField.Parse(g, DocTypeField.FullXML(f)));
+            Assert.Equal("s,d,b,cl,co,m,r,t", J(g.Keys));
+            Assert.Equal("Tab", g["t"].Title);
         }
 
         [Theory]
@@ -112,6 +120,9 @@ namespace RegDoc.Tests
         [InlineData("<fields><field name='a'>A</field><field name='b'", false, "a")]
         // A table without a length reads its nested fields as top-level ones.
         [InlineData("<fields><field name='t' type='table'><fields><field name='c'>C</field></fields></field></fields>", true, "t,c")]
+        // A record inside a record ends at its own closing tag.
+        [InlineData("<fields><field name='r' type='record'><fields><field name='n' type='record'><fields><field name='x'>X</field>"
+            + "</fields></field><field name='y'>Y</field></fields></field></fields>", true, "r")]
         public void FieldXmlThatFailsToParse(string xml, bool ok, string keys)
         {
             var f = new DocTypeField.Dict_t();
@@ -170,7 +181,7 @@ namespace RegDoc.Tests
             Fresh("fm_page");
             Page("fm_page", 1, "<pos name='a'>1,2,3,4</pos>", "jpg");
             var page = PageForm.Load("fm_page").Single();
-            page["b"] = new Rectangle(5, 60, 7, 8);
+            page["b'&<c>"] = new Rectangle(5, 60, 7, 8);
             Assert.True(page.Save());
             Assert.Equal(page.OrderBy(x => x.Key), PageForm.Load("fm_page").Single().OrderBy(x => x.Key));
         }

@@ -189,12 +189,12 @@ namespace RegDoc.Tests
             using (var cloud = Cloud())
             {
                 var defs = Reset(cloud);
-                // 311 stopped before today, so its form is not asked for.
-                Exec(Adapt.Open, "insert into clients(id,fullname,medicaid,remoteid) values(310,'RP Client 310','rp_M310',360),(311,'RP Client 311','rp_M311',361);" +
-                    "insert into activities(client,start,end) values(310,'2023-01-01',null),(311,'2023-01-01',@p0)", DateTime.Today.AddDays(-5));
+                // 311 stopped before today, so its form is not asked for; 312 started after its form expired.
+                Exec(Adapt.Open, "insert into clients(id,fullname,medicaid,remoteid) values(310,'RP Client 310','rp_M310',360),(311,'RP Client 311','rp_M311',361)," +
+                    "(312,'RP Client 312','rp_M312',362); insert into activities(client,start,end) values(310,'2023-01-01',null),(311,'2023-01-01',@p0),(312,'2024-06-01',null)",
+                    DateTime.Today.AddDays(-5));
                 Exec(cloud, "insert into commonclient(medicaid,providername) values('rp_M310','RP Provider')");
-                CloudForm(cloud, defs.inc, 360);
-                CloudForm(cloud, defs.inc, 361);
+                foreach (var client in new[] { 360, 361, 362 }) CloudForm(cloud, defs.inc, client);
             }
 
             Searcher.UseRemoteIncomingPackages = true;
@@ -275,18 +275,24 @@ namespace RegDoc.Tests
                 uint form = LocalType("rp_form", "RP's Form", pkg,
                     "<field name='rp_date' type='date'>D</field><field name='rp_s' type='string'>S</field><field name='rp_b' type='bool'>B</field>");
                 DocType.Load(Adapt.Open);
-                var doc = LocalDoc(new DateTime(2024, 4, 2), form, LocalDoc(new DateTime(2024, 4, 2), pkg));
+                var package = LocalDoc(new DateTime(2024, 4, 2), pkg);
+                var doc = LocalDoc(new DateTime(2024, 4, 2), form, package);
                 Assert.True(doc.DBUpdateFields(Adapt.Open, new Dictionary<string, object> { { "rp_date", new DTime(Old) }, { "rp_s", "it's" }, { "rp_b", true } }));
+                // Another package of the same day keeps its own key.
+                LocalDoc(new DateTime(2024, 4, 2), pkg);
 
                 var scripts = Export.ExportClientFields(301, 370, DocType.All, DocType.SubGroup.Incoming);
 
-                for (int run = 0; run < 2; run++) Exec(cloud, Assert.Single(scripts));
+                Assert.Equal(2, scripts.Count);
+                for (int run = 0; run < 2; run++) scripts.ForEach(s => Exec(cloud, s));
                 var cmd = cloud.CreateCommand();
                 cmd.CommandText = "select group_concat(concat_ws(' ', p.uniqueId, p.status, f.clientid, v.datevalue, v.stringvalue, v.booleanvalue) " +
                     "order by v.dataformfieldid) from dataform p inner join dataform f on f.parentdataformid=p.dataformid " +
                     "inner join dataformfield v on v.dataformid=f.dataformid where p.clientid=370";
-                var id = "regdoc-370-2024-04-02 4 370 ";
+                var id = "regdoc-370-2024-04-02-" + package.Id + " 4 370 ";
                 Assert.Equal(id + "2024-01-10," + id + "it's," + id + "1", cmd.ExecuteScalar());
+                cmd.CommandText = "select count(*) from dataform where clientid=370 and parentdataformid is null";
+                Assert.Equal(2L, Convert.ToInt64(cmd.ExecuteScalar()));
             }
         }
 
