@@ -11,7 +11,6 @@ using System.Drawing.Printing;
 using CoolPrintPreview;
 using CMN;
 using TELBELIA;
-using DBTable = System.String;
 using ClientUID = System.String;
 
 namespace RegDoc {
@@ -333,7 +332,7 @@ namespace RegDoc {
             ClientUID = clientUID;
         }
 
-        public SecuredDoc(DBTable code, ClientUID clientUID, int version = 0) {
+        public SecuredDoc(string code, ClientUID clientUID, int version = 0) {
             Version = version;
             Code = code;
             ClientUID = clientUID;
@@ -555,8 +554,7 @@ namespace RegDoc {
         /// <param name="fi">Fi.</param>
         /// <param name="factory">Factory.</param>
         public static bool Edit(FileInfo fi, ContextInformation.Factory factory) {
-            var flags = SecuredDoc.ParseFlags(fi.Name);
-            var uid = SecuredDoc.ParseClientUID(fi.Name);
+            var clientUID = SecuredDoc.ParseClientUID(fi.Name);
             var version = SecuredDoc.ParseVersion(fi.Name);
             var code = SecuredDoc.ParseCode(fi.Name);
             // Version 0 means the bare code, so "homesv" with version 2 gives "homesv2". Fields,
@@ -568,7 +566,7 @@ namespace RegDoc {
             // All three definitions must exist, otherwise the form cannot be shown and nothing
             // happens.
             if (fields.Count > 0 && layout.Length > 0 && mapping.Length > 0) {
-                var doc = new SecuredDoc(uid);
+                var doc = new SecuredDoc(clientUID);
                 if (doc.Load(fi)) {
                     // The host's default-fill hook for the code writes its values before the form opens.
                     var defaults = factory == null ? null : factory.FillDefault(code);
@@ -611,7 +609,6 @@ namespace RegDoc {
                 var ui = new DocNativeForm(fields, layout, mapping, newRecord, prev == null ? null : prev.Data);
                 ui.ContextFactory = factory;
                 if (ui.ShowDialog() == DialogResult.OK) {
-                    var err = "";
                     // The edited values are merged into the stored block and written within a
                     // transaction.
                     b = doc.DBUpdateEntry(CMN.Adapt.Open, newRecord);
@@ -647,8 +644,7 @@ namespace RegDoc {
         /// view doc page at real print
         /// </summary>
         public static void View(System.IO.FileInfo fi) {
-            var flags = SecuredDoc.ParseFlags(fi.Name);
-            var uid = SecuredDoc.ParseClientUID(fi.Name);
+            var clientUID = SecuredDoc.ParseClientUID(fi.Name);
             var version = SecuredDoc.ParseVersion(fi.Name);
             var code = SecuredDoc.ParseCode(fi.Name);
             var code_version = code + (version == 0 ? "" : version.ToString());
@@ -656,7 +652,7 @@ namespace RegDoc {
             var layout = PageForm.Load(code_version);
             var mapping = PageMapping.Load(code_version);
             if (fields.Count > 0 && layout.Length > 0 && mapping.Length > 0) {
-                var doc = new SecuredDoc(uid);
+                var doc = new SecuredDoc(clientUID);
                 if (doc.Load(fi)) {
                     var printDocument = new DocPrint();
                     printDocument.Init(fields, layout, mapping, doc.Data);
