@@ -82,12 +82,12 @@ namespace RegDoc
             Image bitmap = p.IMG;
             e.Graphics.DrawImage(bitmap, e.MarginBounds);
 
-            SizeF e2 = (SizeF)e.MarginBounds.Size;
-            SizeF p2 = (SizeF)bitmap.Size;
+            SizeF area = e.MarginBounds.Size;
+            SizeF imageSize = bitmap.Size;
 
             // Ratio of the printable area to image pixels. For example, a 750x1000 margin area
             // over a 1500x2000 image gives 0.5, 0.5.
-            PointF scale = new PointF(e2.Width / p2.Width, e2.Height / p2.Height);
+            PointF scale = new PointF(area.Width / imageSize.Width, area.Height / imageSize.Height);
 
             foreach (DocTypeField f in fields_.Values)
             {
