@@ -55,7 +55,7 @@ namespace RegDoc
         public string FindUp(string s)
         {
             if (s == null) return null;
-            int b = 0;
+            int bottom = 0;
             int left = 0;
 
             foreach (int row in sorted_.Keys)
@@ -66,32 +66,32 @@ namespace RegDoc
                     if (list[l].Contains(s))
                     {
                         left = l;
-                        b = row;
+                        bottom = row;
                         break;
                     }
                 }
             }
 
-            if (left > 0 && b > 0)
+            if (left > 0 && bottom > 0)
             {
-                int lidx = sorted_.Keys.IndexOf(b);
+                int rowIndex = sorted_.Keys.IndexOf(bottom);
                 // The top row has nothing above it.
-                if (lidx == 0) return null;
+                if (rowIndex == 0) return null;
 
-                b = sorted_.Keys[lidx - 1];
+                bottom = sorted_.Keys[rowIndex - 1];
 
-                int q = 0;
-                int fd = -1;
+                int distance = 0;
+                int nearest = -1;
 
-                foreach (int l in sorted_[b].Keys)
+                foreach (int l in sorted_[bottom].Keys)
                 {
-                    if (fd == -1 || Math.Abs(l - left) < q)
+                    if (nearest == -1 || Math.Abs(l - left) < distance)
                     {
-                        q = Math.Abs(l - left);
-                        fd = l;
+                        distance = Math.Abs(l - left);
+                        nearest = l;
                     }
                 }
-                return sorted_[b][fd];
+                return sorted_[bottom][nearest];
             }
 
             return null;
@@ -103,7 +103,7 @@ namespace RegDoc
         public string FindDown(string s)
         {
             if (s == null) return null;
-            int b = 0;
+            int bottom = 0;
             int left = 0;
 
             foreach (int row in sorted_.Keys)
@@ -114,32 +114,32 @@ namespace RegDoc
                     if (list[l].Contains(s))
                     {
                         left = l;
-                        b = row;
+                        bottom = row;
                         break;
                     }
                 }
             }
 
-            if (left > 0 && b > 0)
+            if (left > 0 && bottom > 0)
             {
-                int lidx = sorted_.Keys.IndexOf(b);
+                int rowIndex = sorted_.Keys.IndexOf(bottom);
                 // The bottom row has nothing below it.
-                if (lidx == sorted_.Keys.Count - 1) return null;
+                if (rowIndex == sorted_.Keys.Count - 1) return null;
 
-                b = sorted_.Keys[lidx + 1];
+                bottom = sorted_.Keys[rowIndex + 1];
 
-                int q = 0;
-                int fd = -1;
+                int distance = 0;
+                int nearest = -1;
 
-                foreach (int l in sorted_[b].Keys)
+                foreach (int l in sorted_[bottom].Keys)
                 {
-                    if (fd == -1 || Math.Abs(l - left) < q)
+                    if (nearest == -1 || Math.Abs(l - left) < distance)
                     {
-                        q = Math.Abs(l - left);
-                        fd = l;
+                        distance = Math.Abs(l - left);
+                        nearest = l;
                     }
                 }
-                return sorted_[b][fd];
+                return sorted_[bottom][nearest];
             }
 
             return null;
@@ -153,10 +153,10 @@ namespace RegDoc
             get
             {
                 List<string> vals = new List<string>();
-                foreach (int a in sorted_.Keys)
+                foreach (int bottom in sorted_.Keys)
                 {
-                    foreach (int b in sorted_[a].Keys)
-                        vals.Add(sorted_[a][b]);
+                    foreach (int left in sorted_[bottom].Keys)
+                        vals.Add(sorted_[bottom][left]);
                 }
                 return vals.ToArray();
             }
