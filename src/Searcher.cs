@@ -137,15 +137,15 @@ namespace RegDoc
 			{
 				Style st = new Style();
 				Landscape = true;
-				int page_count = 30;
+				int rows_per_page = 30;
 				Page pg = null;
-				int iter = 0;
+				int rows_on_page = 0;
 
 				foreach (var row in list_)
 				{
-					// The page counter wraps to zero after page_count rows, so a new page with
+					// The row counter wraps to zero after rows_per_page rows, so a new page with
 					// title and header row starts every 30 rows.
-					if (iter == 0 || pg == null)
+					if (rows_on_page == 0 || pg == null)
 					{
 						// grow
 						pg = AddPage();
@@ -166,12 +166,12 @@ namespace RegDoc
 					else
 						pg.Table.Append(row.ClientName, row.FormTitle, row.SourceName, row.Description, row.CaseManagerName);
 
-					iter++;
+					rows_on_page++;
 
 					// drop
-					if (iter >= page_count)
+					if (rows_on_page >= rows_per_page)
 					{
-						iter = 0;
+						rows_on_page = 0;
 					}
 				}
 
@@ -209,9 +209,9 @@ namespace RegDoc
 			{
 				Style st = new Style();
 				Landscape = true;
-				int page_count = 30;
+				int rows_per_page = 30;
 				Page pg = null;
-				int iter = 0;
+				int rows_on_page = 0;
 
 				var code = checker_.Code;
 
@@ -222,7 +222,7 @@ namespace RegDoc
 				// fill lines
 				foreach (var row in result)
 				{
-					if (iter == 0 || pg == null)
+					if (rows_on_page == 0 || pg == null)
 					{
 						// grow
 						pg = AddPage();
@@ -266,12 +266,12 @@ namespace RegDoc
 						row.Description,
 						caseManager);
 
-					iter++;
+					rows_on_page++;
 
 					// drop
-					if (iter >= page_count)
+					if (rows_on_page >= rows_per_page)
 					{
-						iter = 0;
+						rows_on_page = 0;
 					}
 				}
 
