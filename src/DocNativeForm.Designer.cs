@@ -37,12 +37,12 @@ namespace RegDoc
             this.toolEdit = new System.Windows.Forms.ToolStrip();
             this.saveToolStripButton = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator1 = new System.Windows.Forms.ToolStripSeparator();
-            this.toolStripButton1 = new System.Windows.Forms.ToolStripButton();
-            this.toolStripButton4 = new System.Windows.Forms.ToolStripButton();
+            this.btnPageWidth = new System.Windows.Forms.ToolStripButton();
+            this.btnFullPage = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator2 = new System.Windows.Forms.ToolStripSeparator();
-            this.toolStripButton2 = new System.Windows.Forms.ToolStripButton();
-            this.toolStripButton5 = new System.Windows.Forms.ToolStripButton();
-            this.toolStripButton3 = new System.Windows.Forms.ToolStripButton();
+            this.btnPrintDocument = new System.Windows.Forms.ToolStripButton();
+            this.btnPreview = new System.Windows.Forms.ToolStripButton();
+            this.btnPageSetup = new System.Windows.Forms.ToolStripButton();
             this.toolStripSeparator3 = new System.Windows.Forms.ToolStripSeparator();
             this.btnUndo = new System.Windows.Forms.ToolStripButton();
             this.btnRedo = new System.Windows.Forms.ToolStripButton();
@@ -90,12 +90,12 @@ namespace RegDoc
             this.toolEdit.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.saveToolStripButton,
             this.toolStripSeparator1,
-            this.toolStripButton1,
-            this.toolStripButton4,
+            this.btnPageWidth,
+            this.btnFullPage,
             this.toolStripSeparator2,
-            this.toolStripButton2,
-            this.toolStripButton5,
-            this.toolStripButton3,
+            this.btnPrintDocument,
+            this.btnPreview,
+            this.btnPageSetup,
             this.toolStripSeparator3,
             this.btnUndo,
             this.btnRedo,
@@ -123,62 +123,62 @@ namespace RegDoc
             this.toolStripSeparator1.Name = "toolStripSeparator1";
             this.toolStripSeparator1.Size = new System.Drawing.Size(6, 32);
             // 
-            // toolStripButton1
+            // btnPageWidth
             // 
-            this.toolStripButton1.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton1.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton1.Image")));
-            this.toolStripButton1.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton1.Name = "toolStripButton1";
-            this.toolStripButton1.Size = new System.Drawing.Size(36, 29);
-            this.toolStripButton1.ToolTipText = "Fit to Page Width";
-            this.toolStripButton1.Click += new System.EventHandler(this.toolStripButton1_Click_2);
+            this.btnPageWidth.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.btnPageWidth.Image = ((System.Drawing.Image)(resources.GetObject("btnPageWidth.Image")));
+            this.btnPageWidth.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.btnPageWidth.Name = "btnPageWidth";
+            this.btnPageWidth.Size = new System.Drawing.Size(36, 29);
+            this.btnPageWidth.ToolTipText = "Fit to Page Width";
+            this.btnPageWidth.Click += new System.EventHandler(this.btnPageWidth_Click);
             // 
-            // toolStripButton4
+            // btnFullPage
             // 
-            this.toolStripButton4.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton4.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton4.Image")));
-            this.toolStripButton4.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton4.Name = "toolStripButton4";
-            this.toolStripButton4.Size = new System.Drawing.Size(36, 29);
-            this.toolStripButton4.Text = "Full Page";
-            this.toolStripButton4.ToolTipText = "Full Page";
-            this.toolStripButton4.Click += new System.EventHandler(this.toolStripButton4_Click);
+            this.btnFullPage.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.btnFullPage.Image = ((System.Drawing.Image)(resources.GetObject("btnFullPage.Image")));
+            this.btnFullPage.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.btnFullPage.Name = "btnFullPage";
+            this.btnFullPage.Size = new System.Drawing.Size(36, 29);
+            this.btnFullPage.Text = "Full Page";
+            this.btnFullPage.ToolTipText = "Full Page";
+            this.btnFullPage.Click += new System.EventHandler(this.btnFullPage_Click);
             // 
             // toolStripSeparator2
             // 
             this.toolStripSeparator2.Name = "toolStripSeparator2";
             this.toolStripSeparator2.Size = new System.Drawing.Size(6, 32);
             // 
-            // toolStripButton2
+            // btnPrintDocument
             // 
-            this.toolStripButton2.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton2.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton2.Image")));
-            this.toolStripButton2.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton2.Name = "toolStripButton2";
-            this.toolStripButton2.Size = new System.Drawing.Size(36, 29);
-            this.toolStripButton2.Text = "toolStripButton2";
-            this.toolStripButton2.ToolTipText = "Print Document";
-            this.toolStripButton2.Click += new System.EventHandler(this.toolStripButton2_Click);
+            this.btnPrintDocument.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.btnPrintDocument.Image = ((System.Drawing.Image)(resources.GetObject("btnPrintDocument.Image")));
+            this.btnPrintDocument.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.btnPrintDocument.Name = "btnPrintDocument";
+            this.btnPrintDocument.Size = new System.Drawing.Size(36, 29);
+            this.btnPrintDocument.Text = "toolStripButton2";
+            this.btnPrintDocument.ToolTipText = "Print Document";
+            this.btnPrintDocument.Click += new System.EventHandler(this.btnPrintDocument_Click);
             // 
-            // toolStripButton5
+            // btnPreview
             // 
-            this.toolStripButton5.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton5.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton5.Image")));
-            this.toolStripButton5.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton5.Name = "toolStripButton5";
-            this.toolStripButton5.Size = new System.Drawing.Size(36, 29);
-            this.toolStripButton5.ToolTipText = "Preview Document";
-            this.toolStripButton5.Click += new System.EventHandler(this.toolStripButton5_Click);
+            this.btnPreview.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.btnPreview.Image = ((System.Drawing.Image)(resources.GetObject("btnPreview.Image")));
+            this.btnPreview.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.btnPreview.Name = "btnPreview";
+            this.btnPreview.Size = new System.Drawing.Size(36, 29);
+            this.btnPreview.ToolTipText = "Preview Document";
+            this.btnPreview.Click += new System.EventHandler(this.btnPreview_Click);
             // 
-            // toolStripButton3
+            // btnPageSetup
             // 
-            this.toolStripButton3.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
-            this.toolStripButton3.Image = ((System.Drawing.Image)(resources.GetObject("toolStripButton3.Image")));
-            this.toolStripButton3.ImageTransparentColor = System.Drawing.Color.Magenta;
-            this.toolStripButton3.Name = "toolStripButton3";
-            this.toolStripButton3.Size = new System.Drawing.Size(36, 29);
-            this.toolStripButton3.Text = "Page Setup";
-            this.toolStripButton3.Click += new System.EventHandler(this.toolStripButton3_Click);
+            this.btnPageSetup.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
+            this.btnPageSetup.Image = ((System.Drawing.Image)(resources.GetObject("btnPageSetup.Image")));
+            this.btnPageSetup.ImageTransparentColor = System.Drawing.Color.Magenta;
+            this.btnPageSetup.Name = "btnPageSetup";
+            this.btnPageSetup.Size = new System.Drawing.Size(36, 29);
+            this.btnPageSetup.Text = "Page Setup";
+            this.btnPageSetup.Click += new System.EventHandler(this.btnPageSetup_Click);
             // 
             // toolStripSeparator3
             // 
@@ -194,7 +194,7 @@ namespace RegDoc
             this.btnUndo.Size = new System.Drawing.Size(36, 29);
             this.btnUndo.Text = "toolStripButton6";
             this.btnUndo.ToolTipText = "Undo Last Action";
-            this.btnUndo.Click += new System.EventHandler(this.toolStripButton6_Click);
+            this.btnUndo.Click += new System.EventHandler(this.btnUndo_Click);
             // 
             // btnRedo
             // 
@@ -205,7 +205,7 @@ namespace RegDoc
             this.btnRedo.Size = new System.Drawing.Size(36, 29);
             this.btnRedo.Text = "toolStripButton7";
             this.btnRedo.ToolTipText = "Redo Last Action";
-            this.btnRedo.Click += new System.EventHandler(this.toolStripButton7_Click);
+            this.btnRedo.Click += new System.EventHandler(this.btnRedo_Click);
             // 
             // toolStripSeparator4
             // 
@@ -247,12 +247,12 @@ namespace RegDoc
         #endregion
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
         private System.Windows.Forms.ToolStrip toolEdit;
-        private System.Windows.Forms.ToolStripButton toolStripButton4;
-        private System.Windows.Forms.ToolStripButton toolStripButton2;
-        private System.Windows.Forms.ToolStripButton toolStripButton3;
-        private System.Windows.Forms.ToolStripButton toolStripButton5;
+        private System.Windows.Forms.ToolStripButton btnFullPage;
+        private System.Windows.Forms.ToolStripButton btnPrintDocument;
+        private System.Windows.Forms.ToolStripButton btnPageSetup;
+        private System.Windows.Forms.ToolStripButton btnPreview;
         private System.Windows.Forms.ToolStripButton saveToolStripButton;
-        private System.Windows.Forms.ToolStripButton toolStripButton1;
+        private System.Windows.Forms.ToolStripButton btnPageWidth;
         private System.Windows.Forms.ToolStripButton btnUndo;
         private System.Windows.Forms.ToolStripButton btnRedo;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;

@@ -484,13 +484,13 @@ namespace RegDoc
         }
     }
     Sizes sizeMode = Sizes.PageWidth;
-    private void toolStripButton1_Click_2(object sender, EventArgs e)
+    private void btnPageWidth_Click(object sender, EventArgs e)
     {
         sizeMode = Sizes.PageWidth;
         OnResize();
     }
 
-    private void toolStripButton4_Click(object sender, EventArgs e)
+    private void btnFullPage_Click(object sender, EventArgs e)
     {
         sizeMode = Sizes.FullPage;
         OnResize();
@@ -505,7 +505,7 @@ namespace RegDoc
         
     }
 
-    private void toolStripButton3_Click(object sender, EventArgs e)
+    private void btnPageSetup_Click(object sender, EventArgs e)
     {
         // The print document is created once and reused. Init runs on every use so output reflects
         // current edits.
@@ -521,7 +521,7 @@ namespace RegDoc
         }
     }
 
-    private void toolStripButton2_Click(object sender, EventArgs e)
+    private void btnPrintDocument_Click(object sender, EventArgs e)
     {
         if (print_ == null)
         {
@@ -546,7 +546,7 @@ namespace RegDoc
         }
     }
 
-    private void toolStripButton5_Click(object sender, EventArgs e)
+    private void btnPreview_Click(object sender, EventArgs e)
     {
         if (print_ == null)
         {
@@ -571,12 +571,12 @@ namespace RegDoc
         Close();
     }
 
-    private void toolStripButton6_Click(object sender, EventArgs e)
+    private void btnUndo_Click(object sender, EventArgs e)
     {
         Undo();
     }
 
-    private void toolStripButton7_Click(object sender, EventArgs e)
+    private void btnRedo_Click(object sender, EventArgs e)
     {
         Redo();
     }

@@ -181,11 +181,11 @@ namespace RegDoc.Tests
                 // Shrunk to no room for a page, as when minimized, then back: the page is sized again.
                 Tab(ui).Dock = DockStyle.None;
                 Tab(ui).Size = new Size(10, 10);
-                Click(ui, "toolStripButton4_Click");
+                Click(ui, "btnFullPage_Click");
                 Tab(ui).Dock = DockStyle.Fill;
-                Click(ui, "toolStripButton4_Click");
+                Click(ui, "btnFullPage_Click");
                 Assert.Equal((int)(page.ClientSize.Height * 0.9), Pic(ui).Height);
-                Click(ui, "toolStripButton1_Click_2");
+                Click(ui, "btnPageWidth_Click");
                 Assert.Equal((int)(page.ClientSize.Width * 0.9), Pic(ui).Width);
                 Assert.InRange(Pic(ui).Height * 850 / Pic(ui).Width, 1090, 1110);
                 ui.Close();
@@ -393,13 +393,13 @@ namespace RegDoc.Tests
             var fi = EditFile(ui =>
             {
                 When<Form>(f => f.AcceptButton.PerformClick(), f => f.Text == "Print");
-                Click(ui, "toolStripButton2_Click");
+                Click(ui, "btnPrintDocument_Click");
                 Assert.Contains("New", NewPdf(before));
                 // Previews after a print show the page each time and print nothing.
                 for (int i = 0; i < 2; i++)
                 {
                     When(look);
-                    Click(ui, "toolStripButton5_Click");
+                    Click(ui, "btnPreview_Click");
                 }
                 ui.Close();
             });
